@@ -1,0 +1,117 @@
+// Stand-in for Rhino: document objects, grips, object references and the enumerator settings.
+using System;
+using System.Linq;
+using Rhino.Geometry;
+
+namespace Rhino.DocObjects
+{
+  /// <summary>An object of the document: its geometry and its own attributes; selection is runtime state only.</summary>
+  public class RhinoObject
+  {
+    ObjectAttributes attributes;
+    GripObject[] grips;
+
+    internal RhinoObject(Guid id, GeometryBase geometry, ObjectAttributes attributes)
+    {
+      Id = id;
+      Geometry = geometry;
+      Attributes = attributes;
+    }
+
+    internal bool IsSelected { get; set; }
+    internal virtual ObjectType ObjectType => Geometry.ObjectType;
+
+    public Guid Id { get; }
+    public GeometryBase Geometry { get; internal set; }
+
+    /// <summary>Get gives the object's own attributes; set replaces them (the object keeps its id).</summary>
+    public ObjectAttributes Attributes
+    {
+      get => attributes;
+      set
+      {
+        attributes = value.Duplicate();
+        attributes.ObjectId = Id;
+        CommitChanges();
+      }
+    }
+
+    /// <summary>Turning grips on makes one grip for each NURBS control point of a curve.</summary>
+    public bool GripsOn
+    {
+      get => grips != null;
+      set => grips = !value ? null
+        : Geometry is Curve curve ? curve.ToNurbsCurve().Points.Select((p, i) => new GripObject(this, i, p.Location)).ToArray()
+        : new GripObject[0];
+    }
+
+    public GripObject[] GetGrips() => grips;
+
+    /// <summary>Hidden and locked objects cannot be selected. Returns 1 when the object ends selected, else 0.</summary>
+    public int Select(bool on)
+    {
+      IsSelected = on && attributes.Mode == ObjectMode.Normal;
+      return IsSelected ? 1 : 0;
+    }
+
+    /// <summary>Brings the runtime state in line with the attributes; false when the object is not in the active document.</summary>
+    public bool CommitChanges()
+    {
+      if (attributes.Mode != ObjectMode.Normal) IsSelected = false;
+      return RhinoDoc.ActiveDoc?.Objects.FindId(Id) == this;
+    }
+  }
+
+  /// <summary>A grip of a curve object: one of its control points.</summary>
+  public class GripObject : RhinoObject
+  {
+    internal GripObject(RhinoObject owner, int index, Point3d location)
+      : base(Guid.NewGuid(), new Point(location), new ObjectAttributes())
+    {
+      OwnerId = owner.Id;
+      Index = index;
+    }
+
+    internal override ObjectType ObjectType => ObjectType.Grip;
+
+    public Guid OwnerId { get; }
+    public int Index { get; }
+
+    public Point3d CurrentLocation
+    {
+      get => ((Point)Geometry).Location;
+      set => ((Point)Geometry).Location = value;
+    }
+  }
+
+  /// <summary>A reference to a picked object; it follows the object in the document and yields null once it is deleted.</summary>
+  public class ObjRef
+  {
+    readonly RhinoObject obj;
+
+    internal ObjRef(RhinoObject obj) => this.obj = obj;
+
+    public Guid ObjectId => obj.Id;
+    public RhinoObject Object() => obj is GripObject ? obj : RhinoDoc.ActiveDoc.Objects.FindId(obj.Id);
+    public GeometryBase Geometry() => Object()?.Geometry;
+    public Rhino.Geometry.Mesh Mesh() => Geometry() as Rhino.Geometry.Mesh;
+    public Rhino.Geometry.Curve Curve() => Geometry() as Rhino.Geometry.Curve;
+    public Rhino.Geometry.SubD SubD() => Geometry() as Rhino.Geometry.SubD;
+  }
+
+  /// <summary>Which objects an enumeration lists, by object mode and geometry type; Rhino's defaults.</summary>
+  public class ObjectEnumeratorSettings
+  {
+    public bool NormalObjects { get; set; } = true;
+    public bool LockedObjects { get; set; } = true;
+    public bool HiddenObjects { get; set; }
+    public ObjectType ObjectTypeFilter { get; set; } = ObjectType.AnyObject;
+
+    internal bool Matches(RhinoObject obj)
+    {
+      var mode = obj.Attributes.Mode;
+      bool byMode = mode == ObjectMode.Hidden ? HiddenObjects : mode == ObjectMode.Locked ? LockedObjects : NormalObjects;
+      return byMode && (ObjectTypeFilter == ObjectType.None || (ObjectTypeFilter & obj.ObjectType) != 0);
+    }
+  }
+}

@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using System.Linq;
+using Rhino;
+using Rhino.DocObjects;
+using Rhino.FileIO;
+using Rhino.Geometry;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace chick.Tests
+{
+  /// <summary>A model written to a .3dm file, opened by the host, and command lines typed into it.</summary>
+  public class Scenario
+  {
+    public readonly File3dm Model = new File3dm();
+    public RhinoDoc Doc;
+    public string Output;
+
+    public Scenario() => Model.AllLayers.AddLayer("Default", System.Drawing.Color.Black);
+
+    public Scenario Add(string name, GeometryBase geometry, int layer = 0)
+    {
+      Model.Objects.Add(geometry, new ObjectAttributes { Name = name, LayerIndex = layer });
+      return this;
+    }
+
+    public Scenario Run(params string[] lines)
+    {
+      string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".3dm");
+      Model.Write(path, 8);
+      var output = new StringWriter();
+      Doc = Host.Run(path, new StringReader(string.Join("\n", lines) + "\n"), output);
+      Output = output.ToString();
+      File.Delete(path);
+      return this;
+    }
+
+    public RhinoObject this[string name] => Doc.Objects.FindByNameOrId(name);
+    public GeometryBase Geo(string name) => this[name].Geometry;
+    public RhinoObject[] Named(string name) => Doc.Objects.All.Where(o => o.Attributes.Name == name).ToArray();
+    public RhinoObject[] Unnamed => Named("");
+
+    /// <summary>A flat quad mesh with corners (x0,y0,z)…(x1,y1,z), optionally with texture coordinates 0..1.</summary>
+    public static Mesh Quad(double x0, double y0, double x1, double y1, double z = 0, bool uv = false)
+    {
+      var m = new Mesh();
+      m.Vertices.Add(x0, y0, z);
+      m.Vertices.Add(x1, y0, z);
+      m.Vertices.Add(x1, y1, z);
+      m.Vertices.Add(x0, y1, z);
+      m.Faces.AddFace(0, 1, 2, 3);
+      if (uv) m.TextureCoordinates.AddRange(new[] { new Point2f(0, 0), new Point2f(1, 0), new Point2f(1, 1), new Point2f(0, 1) });
+      return m;
+    }
+  }
+}

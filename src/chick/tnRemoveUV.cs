@@ -199,10 +199,10 @@ namespace chick
             {
                 var brep = rhinoObject.Geometry as Brep;
 
-                // A multi-face brep anywhere in the list ends the whole command as a failure, and
-                // objects already visited keep their new selection state.
+                // Multi-face breps are passed over, as in tnSelBrepByArea, and keep their selection
+                // state.
                 if (brep == null || brep.Faces.Count > 1)
-                    return Result.Failure;
+                    continue;
 
                 // This also deselects non-matching breps, so any earlier selection among them is
                 // lost.

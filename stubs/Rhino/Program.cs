@@ -36,6 +36,7 @@ namespace Rhino
         if (command != null)
         {
           var result = command.Run(doc);
+          Input.Custom.GetObject.UnselectPostPicked();
           if (result != Result.Success) RhinoApp.WriteLine($"{command.EnglishName}: {result}");
         }
         else if (Is(name, "Exit")) break;

@@ -286,7 +286,7 @@ namespace Rhino.Geometry
 
     extension(Brep brep)
     {
-      /// <summary>The area of the faces inside their trims: Gauss quadrature on a 40 x 40 grid of each face's domain.</summary>
+      /// <summary>The area of the faces inside their trims, by quadrature on a 32 x 32 grid of each face's domain.</summary>
       public double GetArea()
       {
         double area = 0;
@@ -294,19 +294,35 @@ namespace Rhino.Geometry
         {
           var loops = face.IsSurface ? null : face.Loops.Select(l => l.To2dCurve()).Select(c => Samples(c, 16).Select(c.PointAt).ToArray()).ToList();
           Interval u = face.Domain(0), v = face.Domain(1);
-          const int cells = 40;
-          double du = u.Length / cells, dv = v.Length / cells;
-          for (int i = 0; i < cells * 3; i++)
-            for (int j = 0; j < cells * 3; j++)
-            {
-              double s = u.Min + du * (i / 3 + (1 + X3[i % 3]) / 2), t = v.Min + dv * (j / 3 + (1 + X3[j % 3]) / 2);
-              if (loops != null && loops.Sum(poly => Crossings(poly, s, t)) % 2 == 0) continue;
-              if (face.Evaluate(s, t, 1, out _, out var d))
-                area += Vector3d.CrossProduct(d[0], d[1]).Length * W3[i % 3] * W3[j % 3] * du * dv / 4;
-            }
+          const int cells = 32;
+          for (int i = 0; i < cells; i++)
+            for (int j = 0; j < cells; j++)
+              area += CellArea(face, loops, u.ParameterAt((double)i / cells), v.ParameterAt((double)j / cells), u.Length / cells, v.Length / cells, 4);
         }
         return area;
       }
+    }
+
+    /// <summary>
+    /// Gauss quadrature (3 x 3 points) of the face's area element over one cell of its domain, counting only the
+    /// points inside the trim loops; a cell that a trim crosses is split in four, down to depth times.
+    /// </summary>
+    static double CellArea(BrepFace face, List<Point3d[]> loops, double s0, double t0, double ds, double dt, int depth)
+    {
+      double sum = 0;
+      int inside = 0;
+      for (int k = 0; k < 9; k++)
+      {
+        double s = s0 + ds * (1 + X3[k % 3]) / 2, t = t0 + dt * (1 + X3[k / 3]) / 2;
+        if (loops != null && loops.Sum(poly => Crossings(poly, s, t)) % 2 == 0) continue;
+        inside++;
+        if (face.Evaluate(s, t, 1, out _, out var d))
+          sum += Vector3d.CrossProduct(d[0], d[1]).Length * W3[k % 3] * W3[k / 3] * ds * dt / 4;
+      }
+      if (inside == 0 || inside == 9 || depth == 0) return sum;
+      double hs = ds / 2, ht = dt / 2;
+      return CellArea(face, loops, s0, t0, hs, ht, depth - 1) + CellArea(face, loops, s0 + hs, t0, hs, ht, depth - 1)
+        + CellArea(face, loops, s0, t0 + ht, hs, ht, depth - 1) + CellArea(face, loops, s0 + hs, t0 + ht, hs, ht, depth - 1);
     }
 
     /// <summary>How many edges of the closed polygon a ray from (s, t) toward +X crosses.</summary>

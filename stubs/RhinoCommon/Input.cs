@@ -269,13 +269,16 @@ namespace Rhino.Input.Custom
 
   /// <summary>
   /// Picks objects typed by name or id (grips as name:index), those that GeometryFilter accepts and that are
-  /// neither hidden nor locked. With pre-selection on, the selected objects that fit answer the first call.
+  /// neither hidden nor locked. With pre-selection on, the objects selected before the command that fit answer
+  /// the first call.
   /// </summary>
   public class GetObject : GetBaseClass
   {
     List<ObjRef> picked = new List<ObjRef>();
     GetResult result = GetResult.Cancel;
-    bool preSelect = true, clearOnEntry = true, asked;
+    bool preSelect = true, clearOnEntry = true, unselectOnExit = true, asked;
+    /// <summary>The objects picked at a prompt during this command, and whether to unselect each when it ends.</summary>
+    static readonly Dictionary<RhinoObject, bool> postPicked = new Dictionary<RhinoObject, bool>();
 
     public ObjectType GeometryFilter { get; set; } = ObjectType.AnyObject;
     public bool SubObjectSelect { get; set; } = true;
@@ -291,8 +294,15 @@ namespace Rhino.Input.Custom
     /// <summary>With false, the next call keeps what was picked, and an empty line ends it with those objects.</summary>
     public void EnableClearObjectsOnEntry(bool enable) => clearOnEntry = enable;
 
-    /// <summary>Picked objects stay selected in this host either way.</summary>
-    public void EnableUnselectObjectsOnExit(bool enable) { }
+    /// <summary>Objects picked at the prompt are unselected when the command ends, unless this is turned off.</summary>
+    public void EnableUnselectObjectsOnExit(bool enable) => unselectOnExit = enable;
+
+    /// <summary>Called by the host when a command ends.</summary>
+    internal static void UnselectPostPicked()
+    {
+      foreach (var obj in postPicked.Where(p => p.Value).Select(p => p.Key)) obj.Select(false);
+      postPicked.Clear();
+    }
 
     public ObjRef Object(int index) => picked[index];
     public ObjRef[] Objects() => picked.ToArray();
@@ -310,7 +320,7 @@ namespace Rhino.Input.Custom
       int min = Math.Max(1, minimumNumber);
       if (preSelect && first)
       {
-        var selected = doc.Objects.GetSelectedObjects(false, false).Where(Accepts).ToList();
+        var selected = doc.Objects.GetSelectedObjects(false, false).Where(o => Accepts(o) && !postPicked.ContainsKey(o)).ToList();
         if (selected.Count >= min && (maximumNumber <= 0 || selected.Count <= maximumNumber))
         {
           picked = selected.Select(o => new ObjRef(o)).ToList();
@@ -338,6 +348,7 @@ namespace Rhino.Input.Custom
             if (maximumNumber > 0 && picked.Count >= maximumNumber) break;
             picked.Add(new ObjRef(o));
             o.Select(true);
+            postPicked[o] = unselectOnExit;
           }
         }
         return picked.Count >= min ? GetResult.Object : null;

@@ -1,6 +1,3 @@
-using System;
-using System.IO;
-using System.Linq;
 using Rhino;
 using Rhino.DocObjects;
 using Rhino.FileIO;
@@ -54,5 +51,21 @@ namespace chick.Tests
       if (uv) m.TextureCoordinates.AddRange(new[] { new Point2f(0, 0), new Point2f(1, 0), new Point2f(1, 1), new Point2f(0, 1) });
       return m;
     }
+
+    /// <summary>An n x n grid of unit quads at height z.</summary>
+    public static Mesh Grid(int n, double z = 0)
+    {
+      var m = new Mesh();
+      for (int j = 0; j <= n; j++)
+        for (int i = 0; i <= n; i++) m.Vertices.Add(i, j, z);
+      for (int j = 0; j < n; j++)
+        for (int i = 0; i < n; i++) m.Faces.AddFace(j * (n + 1) + i, j * (n + 1) + i + 1, (j + 1) * (n + 1) + i + 1, (j + 1) * (n + 1) + i);
+      return m;
+    }
+
+    public static Brep Rectangle(double w, double h) =>
+      Brep.CreateFromSurface(new PlaneSurface(Plane.WorldXY, new Interval(0, w), new Interval(0, h)));
+
+    public static Brep Cube => Brep.CreateFromBox(new BoundingBox(0, 0, 0, 1, 1, 1));
   }
 }

@@ -63,9 +63,34 @@ namespace chick.Tests
       return m;
     }
 
+    /// <summary>A closed unit cube mesh at x, faces turned outward.</summary>
+    public static Mesh Cube(double x)
+    {
+      var m = new Mesh();
+      for (int i = 0; i < 8; i++) m.Vertices.Add(x + (i & 1), (i >> 1) & 1, i >> 2);
+      foreach (var f in new[] { (0, 2, 3, 1), (4, 5, 7, 6), (0, 1, 5, 4), (2, 6, 7, 3), (0, 4, 6, 2), (1, 3, 7, 5) })
+        m.Faces.AddFace(f.Item1, f.Item2, f.Item3, f.Item4);
+      return m;
+    }
+
+    /// <summary>Makes the model's view: camera, direction and up, perspective or parallel (1 unit a pixel).</summary>
+    public Scenario View(Point3d camera, Vector3d direction, Vector3d up, bool perspective)
+    {
+      var view = new ViewInfo();
+      var vp = view.Viewport;
+      vp.SetCameraLocation(camera);
+      vp.SetCameraDirection(direction);
+      vp.SetCameraUp(up);
+      vp.SetFrustum(-500, 500, -500, 500, 1, 1000);
+      vp.TargetPoint = camera + direction;
+      if (perspective) vp.ChangeToPerspectiveProjection(direction.Length, true, 35);
+      Model.AllViews.Add(view);
+      return this;
+    }
+
     public static Brep Rectangle(double w, double h) =>
       Brep.CreateFromSurface(new PlaneSurface(Plane.WorldXY, new Interval(0, w), new Interval(0, h)));
 
-    public static Brep Cube => Brep.CreateFromBox(new BoundingBox(0, 0, 0, 1, 1, 1));
+    public static Brep Box => Brep.CreateFromBox(new BoundingBox(0, 0, 0, 1, 1, 1));
   }
 }

@@ -96,7 +96,7 @@ namespace chick.Tests
     [Fact]
     public void SelBrepByAreaSelectsSingleFacesStrictlyBelowTheArea()
     {
-      var s = new Scenario().Add("50", Rectangle(5, 10)).Add("150", Rectangle(15, 10)).Add("box", Cube);
+      var s = new Scenario().Add("50", Rectangle(5, 10)).Add("150", Rectangle(15, 10)).Add("box", Scenario.Box);
       Assert.Equal(new[] { true, false, false }, Selected(s.Run("tnSelBrepByArea", "100"), "50", "150", "box"));
     }
 
@@ -106,7 +106,7 @@ namespace chick.Tests
       var triangle = Brep.CreateTrimmedPlane(Plane.WorldXY, new Curve[] {
         new LineCurve(new Point3d(0, 0, 0), new Point3d(4, 0, 0)), new LineCurve(new Point3d(4, 0, 0), new Point3d(0, 4, 0)),
         new LineCurve(new Point3d(0, 4, 0), new Point3d(0, 0, 0)) });
-      var s = new Scenario().Add("box", Cube).Add("square", Rectangle(2, 2)).Add("triangle", triangle);
+      var s = new Scenario().Add("box", Scenario.Box).Add("square", Rectangle(2, 2)).Add("triangle", triangle);
       s.Run("SelAll", "tnSelBrepByEdgeCount", "4");
       Assert.DoesNotContain("Failure", s.Output);
       Assert.Equal(new[] { true, false }, Selected(s, "square", "triangle"));

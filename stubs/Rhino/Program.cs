@@ -37,6 +37,7 @@ namespace Rhino
         {
           var result = command.Run(doc);
           Input.Custom.GetObject.UnselectPostPicked();
+          foreach (var obj in doc.Objects.All) obj.DiscardChanges();
           if (result != Result.Success) RhinoApp.WriteLine($"{command.EnglishName}: {result}");
         }
         else if (Is(name, "Exit")) break;
@@ -98,7 +99,7 @@ namespace Rhino
         RhinoApp.WriteLine($"Material {m.Name}: index {m.Index}, diffuse {C(m.DiffuseColor)}");
       foreach (var obj in doc.Objects.All)
       {
-        var a = obj.Attributes;
+        var a = obj.Committed;
         var g = obj.Geometry;
         var box = g.GetBoundingBox(true);
         string counts = g switch

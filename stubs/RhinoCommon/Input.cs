@@ -340,9 +340,9 @@ namespace Rhino.Input.Custom
             continue;
           }
           var members = new List<RhinoObject> { obj };
-          var groups = GroupSelect ? obj.Attributes.GetGroupList() : null;
+          var groups = GroupSelect ? obj.Committed.GetGroupList() : null;
           if (groups != null)
-            members.AddRange(doc.Objects.All.Where(o => o != obj && Accepts(o) && o.Attributes.GetGroupList()?.Intersect(groups).Any() == true));
+            members.AddRange(doc.Objects.All.Where(o => o != obj && Accepts(o) && o.Committed.GetGroupList()?.Intersect(groups).Any() == true));
           foreach (var o in members.Where(o => picked.All(p => p.ObjectId != o.Id)))
           {
             if (maximumNumber > 0 && picked.Count >= maximumNumber) break;
@@ -356,6 +356,6 @@ namespace Rhino.Input.Custom
     }
 
     bool Accepts(RhinoObject obj) =>
-      obj.Attributes.Mode == ObjectMode.Normal && (GeometryFilter == ObjectType.None || (GeometryFilter & obj.ObjectType) != 0);
+      obj.Committed.Mode == ObjectMode.Normal && (GeometryFilter == ObjectType.None || (GeometryFilter & obj.ObjectType) != 0);
   }
 }

@@ -31,7 +31,7 @@ namespace Rhino.DocObjects.Tables
         var grips = owner.GetGrips();
         return index >= 0 && index < grips.Length ? grips[index] : null;
       }
-      return Guid.TryParse(token, out var id) ? FindId(id) : objects.FirstOrDefault(o => o.Attributes.Name == token);
+      return Guid.TryParse(token, out var id) ? FindId(id) : objects.FirstOrDefault(o => o.Committed.Name == token);
     }
 
     public IEnumerable<RhinoObject> GetObjectList(ObjectEnumeratorSettings settings) =>
@@ -43,7 +43,7 @@ namespace Rhino.DocObjects.Tables
 
     public RhinoObject FindId(Guid id) => objects.FirstOrDefault(o => o.Id == id);
 
-    public RhinoObject[] FindByLayer(Layer layer) => objects.Where(o => o.Attributes.LayerIndex == layer.Index).ToArray();
+    public RhinoObject[] FindByLayer(Layer layer) => objects.Where(o => o.Committed.LayerIndex == layer.Index).ToArray();
 
     public bool Hide(RhinoObject obj, bool ignoreLayerMode) => ChangeMode(obj, ObjectMode.Normal, ObjectMode.Hidden);
     public bool Show(RhinoObject obj, bool ignoreLayerMode) => ChangeMode(obj, ObjectMode.Hidden, ObjectMode.Normal);
@@ -52,7 +52,7 @@ namespace Rhino.DocObjects.Tables
 
     static bool ChangeMode(RhinoObject obj, ObjectMode from, ObjectMode to)
     {
-      if (obj == null || obj.Attributes.Mode != from) return false;
+      if (obj == null || obj.Committed.Mode != from) return false;
       obj.Attributes.Mode = to;
       return obj.CommitChanges();
     }
@@ -83,7 +83,7 @@ namespace Rhino.DocObjects.Tables
     {
       var geometry = obj.Geometry.Duplicate();
       if (!geometry.Transform(xform)) return Guid.Empty;
-      if (!deleteOriginal) return Add(geometry, obj.Attributes);
+      if (!deleteOriginal) return Add(geometry, obj.Committed);
       obj.Geometry = geometry;
       return obj.Id;
     }

@@ -61,7 +61,7 @@ namespace Rhino
       file.AllViews.Add(Model.AllViews[0]);
       foreach (var obj in Objects.All)
       {
-        var attributes = obj.Attributes.Duplicate();
+        var attributes = obj.Committed.Duplicate();
         attributes.LayerIndex = newIndex.TryGetValue(attributes.LayerIndex, out int i) ? i : newIndex[Layers.CurrentLayerIndex];
         file.Objects.Add(obj.Geometry, attributes);
       }

@@ -8,7 +8,7 @@ namespace Rhino.DocObjects
   /// <summary>An object of the document: its geometry and its own attributes; selection is runtime state only.</summary>
   public class RhinoObject
   {
-    ObjectAttributes attributes;
+    ObjectAttributes attributes, edited;
     GripObject[] grips;
 
     internal RhinoObject(Guid id, GeometryBase geometry, ObjectAttributes attributes)
@@ -21,20 +21,27 @@ namespace Rhino.DocObjects
     internal bool IsSelected { get; set; }
     internal virtual ObjectType ObjectType => Geometry.ObjectType;
 
+    /// <summary>The attributes as the document holds them: the last ones committed.</summary>
+    internal ObjectAttributes Committed => attributes;
+
     public Guid Id { get; }
     public GeometryBase Geometry { get; internal set; }
 
-    /// <summary>Get gives the object's own attributes; set replaces them (the object keeps its id).</summary>
+    /// <summary>
+    /// Get gives the object's own attributes to edit: edits take effect at CommitChanges(), and those not committed
+    /// are dropped when the command ends. Set replaces them at once (the object keeps its id).
+    /// </summary>
     public ObjectAttributes Attributes
     {
-      get => attributes;
+      get => edited ??= attributes.Duplicate();
       set
       {
-        attributes = value.Duplicate();
-        attributes.ObjectId = Id;
+        edited = value.Duplicate();
         CommitChanges();
       }
     }
+
+    internal void DiscardChanges() => edited = null;
 
     /// <summary>Turning grips on makes one grip for each NURBS control point of a curve.</summary>
     public bool GripsOn
@@ -54,9 +61,11 @@ namespace Rhino.DocObjects
       return IsSelected ? 1 : 0;
     }
 
-    /// <summary>Brings the runtime state in line with the attributes; false when the object is not in the active document.</summary>
+    /// <summary>Makes the edited attributes the object's; false when the object is not in the active document.</summary>
     public bool CommitChanges()
     {
+      if (edited != null) attributes = edited.Duplicate();
+      attributes.ObjectId = Id;
       if (attributes.Mode != ObjectMode.Normal) IsSelected = false;
       return RhinoDoc.ActiveDoc?.Objects.FindId(Id) == this;
     }
@@ -109,7 +118,7 @@ namespace Rhino.DocObjects
 
     internal bool Matches(RhinoObject obj)
     {
-      var mode = obj.Attributes.Mode;
+      var mode = obj.Committed.Mode;
       bool byMode = mode == ObjectMode.Hidden ? HiddenObjects : mode == ObjectMode.Locked ? LockedObjects : NormalObjects;
       return byMode && (ObjectTypeFilter == ObjectType.None || (ObjectTypeFilter & obj.ObjectType) != 0);
     }

@@ -48,7 +48,7 @@ namespace Rhino
         else if (Is(name, "Save"))
         {
           string file = words.Length > 1 ? line.Substring(line.IndexOf(' ') + 1).Trim() : doc.Path;
-          RhinoApp.WriteLine(file != null && doc.Save(file) ? "Saved " + file : "Not saved: a file name is needed.");
+          RhinoApp.WriteLine(file == null ? "Save needs a file name." : doc.Save(file) ? "Saved " + file : "Could not write " + file);
         }
         else RhinoApp.WriteLine($"Unknown command: {name}");
       }

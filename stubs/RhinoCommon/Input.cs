@@ -42,12 +42,7 @@ namespace Rhino.Input.Custom
   {
     internal readonly string Off, On;
 
-    public OptionToggle(bool initialValue, string offValue, string onValue)
-    {
-      CurrentValue = initialValue;
-      Off = offValue;
-      On = onValue;
-    }
+    public OptionToggle(bool initialValue, string offValue, string onValue) => (CurrentValue, Off, On) = (initialValue, offValue, onValue);
 
     public bool CurrentValue { get; set; }
   }
@@ -56,12 +51,7 @@ namespace Rhino.Input.Custom
   {
     internal readonly double Lower, Upper;
 
-    public OptionDouble(double initialValue, double lowerLimit, double upperLimit)
-    {
-      CurrentValue = initialValue;
-      Lower = lowerLimit;
-      Upper = upperLimit;
-    }
+    public OptionDouble(double initialValue, double lowerLimit, double upperLimit) => (CurrentValue, Lower, Upper) = (initialValue, lowerLimit, upperLimit);
 
     public double CurrentValue { get; set; }
   }
@@ -70,12 +60,7 @@ namespace Rhino.Input.Custom
   {
     internal readonly int Lower, Upper;
 
-    public OptionInteger(int initialValue, int lowerLimit, int upperLimit)
-    {
-      CurrentValue = initialValue;
-      Lower = lowerLimit;
-      Upper = upperLimit;
-    }
+    public OptionInteger(int initialValue, int lowerLimit, int upperLimit) => (CurrentValue, Lower, Upper) = (initialValue, lowerLimit, upperLimit);
 
     public int CurrentValue { get; set; }
   }
@@ -98,61 +83,59 @@ namespace Rhino.Input.Custom
     public CommandLineOption Option() => option;
     public void Dispose() { }
 
-    int AddOption(string englishName, Func<string, bool> set, Func<string> value)
+    int AddOption(string englishName, Func<string, bool> set, Func<string> value, int listIndex = 0)
     {
-      options.Add(new CommandLineOption { Index = options.Count + 1, EnglishName = englishName, Set = set, Value = value });
+      options.Add(new CommandLineOption
+      {
+        Index = options.Count + 1, EnglishName = englishName, Set = set, Value = value, CurrentListOptionIndex = listIndex
+      });
       return options.Count;
     }
 
     public int AddOptionToggle(string englishName, ref OptionToggle toggleValue)
     {
       var t = toggleValue;
-      return AddOption(englishName,
-        v =>
-        {
-          bool on = v.Equals(t.On, StringComparison.OrdinalIgnoreCase), off = v.Equals(t.Off, StringComparison.OrdinalIgnoreCase);
-          if (on || off) t.CurrentValue = on;
-          return on || off;
-        },
-        () => t.CurrentValue ? t.On : t.Off);
+      return AddOption(englishName, v =>
+      {
+        bool on = v.Equals(t.On, StringComparison.OrdinalIgnoreCase), off = v.Equals(t.Off, StringComparison.OrdinalIgnoreCase);
+        if (on || off) t.CurrentValue = on;
+        return on || off;
+      }, () => t.CurrentValue ? t.On : t.Off);
     }
 
     public int AddOptionDouble(string englishName, ref OptionDouble numberValue)
     {
       var d = numberValue;
-      return AddOption(englishName,
-        v => ParseNumber(v, out double x) && x >= d.Lower && x <= d.Upper && Assign(() => d.CurrentValue = x),
-        () => Format(d.CurrentValue));
+      return AddOption(englishName, v =>
+      {
+        bool ok = ParseNumber(v, out double x) && x >= d.Lower && x <= d.Upper;
+        if (ok) d.CurrentValue = x;
+        return ok;
+      }, () => Format(d.CurrentValue));
     }
 
     public int AddOptionInteger(string englishName, ref OptionInteger intValue)
     {
       var n = intValue;
-      return AddOption(englishName,
-        v => int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out int x) && x >= n.Lower && x <= n.Upper && Assign(() => n.CurrentValue = x),
-        () => n.CurrentValue.ToString(CultureInfo.InvariantCulture));
+      return AddOption(englishName, v =>
+      {
+        bool ok = int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out int x) && x >= n.Lower && x <= n.Upper;
+        if (ok) n.CurrentValue = x;
+        return ok;
+      }, () => n.CurrentValue.ToString(CultureInfo.InvariantCulture));
     }
 
     /// <summary>A list option whose values are the enum's names; CurrentListOptionIndex is the chosen name's position.</summary>
     public int AddOptionEnumList<T>(string englishName, T defaultValue) where T : struct, Enum
     {
       var names = Enum.GetNames<T>();
-      CommandLineOption list = null;
-      int index = AddOption(englishName, v =>
+      int index = options.Count;
+      return AddOption(englishName, v =>
       {
-        int i = Array.FindIndex(names, n => n.Equals(v, StringComparison.OrdinalIgnoreCase));
-        if (i >= 0) list.CurrentListOptionIndex = i;
+        int i = Array.FindIndex(names, name => name.Equals(v, StringComparison.OrdinalIgnoreCase));
+        if (i >= 0) options[index].CurrentListOptionIndex = i;
         return i >= 0;
-      }, () => names[list.CurrentListOptionIndex]);
-      list = options[index - 1];
-      list.CurrentListOptionIndex = Array.IndexOf(names, defaultValue.ToString());
-      return index;
-    }
-
-    static bool Assign(Action set)
-    {
-      set();
-      return true;
+      }, () => names[options[index].CurrentListOptionIndex], Array.IndexOf(names, defaultValue.ToString()));
     }
 
     internal static bool ParseNumber(string text, out double value) =>
@@ -356,6 +339,6 @@ namespace Rhino.Input.Custom
     }
 
     bool Accepts(RhinoObject obj) =>
-      obj.Committed.Mode == ObjectMode.Normal && (GeometryFilter == ObjectType.None || (GeometryFilter & obj.ObjectType) != 0);
+      obj.Committed.Mode == ObjectMode.Normal && obj.IsOfType(GeometryFilter);
   }
 }

@@ -21,6 +21,9 @@ namespace Rhino.DocObjects
     internal bool IsSelected { get; set; }
     internal virtual ObjectType ObjectType => Geometry.ObjectType;
 
+    /// <summary>Whether a type filter takes the object; None takes every object.</summary>
+    internal bool IsOfType(ObjectType filter) => filter == ObjectType.None || (filter & ObjectType) != 0;
+
     /// <summary>The attributes as the document holds them: the last ones committed.</summary>
     internal ObjectAttributes Committed => attributes;
 
@@ -64,8 +67,11 @@ namespace Rhino.DocObjects
     /// <summary>Makes the edited attributes the object's; false when the object is not in the active document.</summary>
     public bool CommitChanges()
     {
-      if (edited != null) attributes = edited.Duplicate();
-      attributes.ObjectId = Id;
+      if (edited != null)
+      {
+        edited.ObjectId = Id;
+        attributes = edited.Duplicate();
+      }
       if (attributes.Mode != ObjectMode.Normal) IsSelected = false;
       return RhinoDoc.ActiveDoc?.Objects.FindId(Id) == this;
     }
@@ -120,7 +126,7 @@ namespace Rhino.DocObjects
     {
       var mode = obj.Committed.Mode;
       bool byMode = mode == ObjectMode.Hidden ? HiddenObjects : mode == ObjectMode.Locked ? LockedObjects : NormalObjects;
-      return byMode && (ObjectTypeFilter == ObjectType.None || (ObjectTypeFilter & obj.ObjectType) != 0);
+      return byMode && obj.IsOfType(ObjectTypeFilter);
     }
   }
 }

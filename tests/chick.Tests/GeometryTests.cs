@@ -14,12 +14,13 @@ namespace chick.Tests
       double bend = Math.PI / 18;
       var two = Cube(0);
       two.Append(Cube(3));
-      var s = new Scenario().Add("one", SubD.CreateFromMesh(Cube(6))).Add("two", SubD.CreateFromMesh(two)).Add("pl", new PolylineCurve(new[] {
+      var s = new Scenario().Add("one", SubD.CreateFromMesh(Cube(6))).Add("two", SubD.CreateFromMesh(two)).Add("circle", new ArcCurve(new Circle(1)));
+      s.Add("pl", new PolylineCurve(new[] {
         new Point3d(0, 0, 0), new Point3d(10, 0, 0), new Point3d(10, 10, 0), new Point3d(10 + 10 * Math.Sin(bend), 10 + 10 * Math.Cos(bend), 0) }));
-      s.Run("tnExplode", "pl two one");
+      s.Run("tnExplode", "circle pl two one");
       Assert.Equal(6, ((SubD)s.Geo("one")).Faces.Count);
       var pieces = s.Unnamed.Select(o => o.Geometry).ToArray();
-      Assert.Equal(new[] { 10.0, 20.0 }, pieces.OfType<Curve>().Select(c => Math.Round(c.GetLength(), 6)));
+      Assert.Equal(new[] { 6.283185, 10.0, 20.0 }, pieces.OfType<Curve>().Select(c => Math.Round(c.GetLength(), 6)));
       Assert.Equal(new[] { 6, 6 }, pieces.OfType<SubD>().Select(d => d.Faces.Count));
     }
 
@@ -32,6 +33,15 @@ namespace chick.Tests
       var expected = new[] { new Point3d(10, 0, 0), new Point3d(0, 10, 0), new Point3d(-10, 0, 0), new Point3d(0, -10, 0) };
       Assert.All(Points((Curve)s.Geo("crv")).Zip(expected), p => Assert.True(p.First.DistanceTo(p.Second) < 1e-6));
       Assert.Contains("tnGripsToCurve: Cancel", s.Run("tnGripsToCurve", "crv:0", "").Output);
+    }
+
+    [Fact]
+    public void GripsToCurveOnAnOpenCurvePutsGripsOnBothEnds()
+    {
+      var s = new Scenario().Add("line", new LineCurve(new Point3d(0, 0, 0), new Point3d(30, 0, 0)))
+        .Add("crv", Curve.CreateControlPointCurve(new[] { new Point3d(1, 1, 0), new Point3d(5, 1, 0), new Point3d(25, 1, 0) }, 2));
+      s.Run("tnGripsToCurve", "crv:0 crv:1 crv:2", "line");
+      Assert.Equal(new[] { new Point3d(0, 0, 0), new Point3d(15, 0, 0), new Point3d(30, 0, 0) }, Points((Curve)s.Geo("crv")));
     }
 
     [Fact]
@@ -55,6 +65,9 @@ namespace chick.Tests
       s.Run("SelName q", "tnSnapMove", "Copy=On", "149,260,5");
       Assert.Equal((Point3d.Origin, new Point3d(100, 300, 0)), (s.Geo("q").GetBoundingBox(true).Center, s.Doc.Objects.All.Last().Geometry.GetBoundingBox(true).Center));
       Assert.Contains("Was not objects selected. Cancel!", s.Run("tnSnapMove").Output);
+      s = new Scenario().View(new Point3d(0, -100, 0), Vector3d.YAxis, Vector3d.ZAxis, true).Add("q", Quad(-1, -1, 1, 1));
+      s.Run("tnOrthoView", "SelName q", "tnSnapMove", "149,50,260");
+      Assert.Equal(new Point3d(100, 0, 300), s.Geo("q").GetBoundingBox(true).Center);
     }
   
     static string V(Vector3d v) => string.Join(",", new[] { v.X, v.Y, v.Z }.Select(x => Math.Round(x / v.Length, 6) + 0));

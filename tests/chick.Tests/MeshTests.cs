@@ -67,6 +67,8 @@ namespace chick.Tests
       Assert.Equal((2, null, 1), (((Mesh)s.Geo("A")).Faces.Count, s["B"], ((Mesh)s.Geo("C")).Faces.Count));
       s = JoinScenario().Run("SelName A B C", "tnMeshJoin", "Angle=100", "");
       Assert.Equal((3, null, null, false), (((Mesh)s.Geo("A")).Faces.Count, s["B"], s["C"], s["A"].IsSelected));
+      s = JoinScenario().Add("D", Quad(2, 0, 3, 1)).Run("tnMeshJoin", "B C D");
+      Assert.Contains("Joined 0 mesh groups.", s.Output);
     }
 
     [Fact]

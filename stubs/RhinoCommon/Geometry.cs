@@ -62,6 +62,14 @@ namespace Rhino.Geometry
       return sum * half;
     }
 
+    /// <summary>The arc length from the start to each parameter of ts.</summary>
+    static double[] Lengths(Curve curve, double[] ts)
+    {
+      var lengths = new double[ts.Length];
+      for (int i = 1; i < ts.Length; i++) lengths[i] = lengths[i - 1] + ArcLength(curve, ts[i - 1], ts[i]);
+      return lengths;
+    }
+
     /// <summary>The parameter at arc length target from the start, by Newton's method inside the piece that holds it.</summary>
     static double ParameterAtLength(Curve curve, double[] ts, double[] lengths, double target)
     {
@@ -133,8 +141,8 @@ namespace Rhino.Geometry
       {
         var ts = Samples(curve, 32);
         Func<double, double> distance = s => curve.PointAt(s).DistanceToSquared(testPoint);
-        int best = 0;
-        for (int i = 1; i < ts.Length; i++) if (distance(ts[i]) < distance(ts[best])) best = i;
+        var d2 = ts.Select(distance).ToArray();
+        int best = Array.IndexOf(d2, d2.Min());
         double a = ts[Math.Max(0, best - 1)], b = ts[Math.Min(ts.Length - 1, best + 1)], g = (Math.Sqrt(5) - 1) / 2;
         double x1 = b - g * (b - a), x2 = a + g * (b - a), f1 = distance(x1), f2 = distance(x2);
         for (int k = 0; k < 100; k++)
@@ -142,7 +150,7 @@ namespace Rhino.Geometry
           if (f1 < f2) { b = x2; x2 = x1; f2 = f1; x1 = b - g * (b - a); f1 = distance(x1); }
           else { a = x1; x1 = x2; f1 = f2; x2 = a + g * (b - a); f2 = distance(x2); }
         }
-        t = distance(ts[best]) <= distance((a + b) / 2) ? ts[best] : (a + b) / 2;
+        t = d2[best] <= distance((a + b) / 2) ? ts[best] : (a + b) / 2;
         return RhinoMath.IsValidDouble(t);
       }
 
@@ -158,15 +166,14 @@ namespace Rhino.Geometry
         return kinks.Count == 0 ? new[] { curve.DuplicateCurve() } : curve.Split(kinks);
       }
 
-      public double GetLength() => Samples(curve, 16).Pairwise().Sum(p => ArcLength(curve, p.Item1, p.Item2));
+      public double GetLength() => Lengths(curve, Samples(curve, 16))[^1];
 
       /// <summary>Parameters at equal arc length: n + 1 on an open curve, n on a closed one (its end is its start).</summary>
       public double[] DivideByCount(int segmentCount, bool includeEnds)
       {
         if (segmentCount < 1) return null;
         var ts = Samples(curve, 16);
-        var lengths = new double[ts.Length];
-        for (int i = 1; i < ts.Length; i++) lengths[i] = lengths[i - 1] + ArcLength(curve, ts[i - 1], ts[i]);
+        var lengths = Lengths(curve, ts);
         int last = curve.IsClosed ? segmentCount - 1 : segmentCount;
         return Enumerable.Range(0, last + 1)
           .Where(i => includeEnds || (i != 0 && i != segmentCount))
@@ -175,8 +182,6 @@ namespace Rhino.Geometry
           .ToArray();
       }
     }
-
-    static IEnumerable<(double, double)> Pairwise(this double[] values) => values.Zip(values.Skip(1));
 
     extension(Mesh mesh)
     {

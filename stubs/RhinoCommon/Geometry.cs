@@ -81,6 +81,21 @@ namespace Rhino.Geometry
       return t;
     }
 
+    static Vector3d VertexNormal(Mesh mesh, int vertex)
+    {
+      if (mesh.Normals.Count == mesh.Vertices.Count) return new Vector3d(mesh.Normals[vertex]);
+      var sum = Vector3d.Zero;
+      foreach (var f in mesh.Vertices.GetVertexFaces(vertex).Select(i => mesh.Faces[i]))
+      {
+        // The cross product of the diagonals (of a triangle: C - A and C - B) is along the face normal.
+        var n = Vector3d.CrossProduct(mesh.Vertices.Point3dAt(f.C) - mesh.Vertices.Point3dAt(f.A), mesh.Vertices.Point3dAt(f.D) - mesh.Vertices.Point3dAt(f.B));
+        n.Unitize();
+        sum += n;
+      }
+      sum.Unitize();
+      return sum;
+    }
+
     static MeshFace Flipped(MeshFace f) => f.IsQuad ? new MeshFace(f.A, f.D, f.C, f.B) : new MeshFace(f.A, f.C, f.B);
 
     static IEnumerable<(int, int)> DirectedEdges(MeshFace f)
@@ -217,19 +232,13 @@ namespace Rhino.Geometry
         return p;
       }
 
-      /// <summary>Vertex normals interpolated at the point; computed on a copy where the mesh has none.</summary>
+      /// <summary>Vertex normals interpolated at the point; where the mesh has none, each is the mean of its faces' normals.</summary>
       public Vector3d NormalAt(MeshPoint meshPoint)
       {
-        var source = mesh;
-        if (mesh.Normals.Count != mesh.Vertices.Count)
-        {
-          source = mesh.DuplicateMesh();
-          source.Normals.ComputeNormals();
-        }
         var f = mesh.Faces[meshPoint.FaceIndex];
         int[] v = { f.A, f.B, f.C, f.D };
         var n = Vector3d.Zero;
-        for (int k = 0; k < 4; k++) n += new Vector3d(source.Normals[v[k]]) * meshPoint.T[k];
+        for (int k = 0; k < 4; k++) n += VertexNormal(mesh, v[k]) * meshPoint.T[k];
         return n;
       }
 

@@ -462,9 +462,9 @@ namespace chick
                 {"Stitches" , "_stitches"}
             };
 
-            // An existing object name takes priority; the layer-based prefix applies only when the
-            // name is null.
-            string defaultValue = attributes.Name ?? nameModified[layer.Name];
+            // An existing object name takes priority; the layer-based prefix applies when the
+            // object has no name (null or empty).
+            string defaultValue = string.IsNullOrEmpty(attributes.Name) ? nameModified[layer.Name] : attributes.Name;
 
             if (!Rhino.UI.Dialogs.ShowEditBox("Set name", "New name:", defaultValue, false, out string newValue))
                 return;

@@ -29,14 +29,15 @@ namespace chick.Tests
     {
       var s = new Scenario();
       s.Model.AllLayers.AddLayer("Upper", Color.Red);
-      s.Add("m", Quad(0, 0, 1, 1)).Add("u", Quad(0, 0, 1, 1), 1);
+      s.Add("m", Quad(0, 0, 1, 1));
+      var unnamed = s.Model.Objects.Add(Quad(0, 0, 1, 1), new ObjectAttributes { LayerIndex = 1 });
       s.Run("tnSetMaterialName", "m", "Tooling", "upper__toe");
       var a = s["upper__toe"].Attributes;
       var material = s.Doc.Materials.FindIndex(a.MaterialIndex);
       Assert.Equal(("Tooling", ObjectMaterialSource.MaterialFromObject, Color.White.ToArgb(), Color.Teal.ToArgb()),
         (s.Doc.Layers[a.LayerIndex].Name, a.MaterialSource, material.DiffuseColor.ToArgb(), a.ObjectColor.ToArgb()));
       Assert.Contains("upper__toe_m", s.Output);
-      Assert.Equal("u_m", s.Run("tnSetMaterialName", "u", "").Doc.Materials.FindIndex(0).Name);
+      Assert.Equal("upper___m", s.Run("tnSetMaterialName", unnamed.ToString(), "").Doc.Materials.FindIndex(0).Name);
       foreach (var cancel in new[] { new[] { "m", "Cancel" }, new[] { "m", "2", "Cancel" } })
       {
         s.Run(new[] { "tnSetMaterialName" }.Concat(cancel).ToArray());

@@ -18,7 +18,7 @@ namespace Rhino
     public static void Main(string[] args) =>
       Run(args.FirstOrDefault(), Console.In, Console.Out, Console.IsInputRedirected);
 
-    /// <summary>Runs the host on the model at path (a new empty one when null) until Exit or the end of input.</summary>
+    /// <summary>Runs the host on the model at path (a new empty one when null) until Exit or the end of input; Cancel ends nothing.</summary>
     public static RhinoDoc Run(string path, TextReader input, TextWriter output, bool echo = true)
     {
       CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
@@ -27,9 +27,9 @@ namespace Rhino
       var doc = RhinoDoc.Open(path);
       RhinoApp.WriteLine($"{(path ?? "New model")}: {doc.Objects.All.Count()} object(s); {commands.Count} command(s).");
       string line;
-      while ((line = RhinoApp.Ask("Command")) != null)
+      while ((line = RhinoApp.Ask("Command")) != null || !RhinoApp.Ended)
       {
-        var words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+        var words = (line ?? "").Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0) continue;
         string name = words[0];
         var command = commands.FirstOrDefault(c => c.EnglishName.Equals(name, StringComparison.OrdinalIgnoreCase));

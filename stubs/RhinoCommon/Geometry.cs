@@ -223,8 +223,10 @@ namespace Rhino.Geometry
         return bestDistance <= maxDistance ? (MeshPoint)MeshPointConstructor.Invoke(new object[] { mesh, data }) : null;
       }
 
+      /// <summary>Point3d.Unset for a face index that the mesh does not have.</summary>
       public Point3d PointAt(MeshPoint meshPoint)
       {
+        if (meshPoint.FaceIndex < 0 || meshPoint.FaceIndex >= mesh.Faces.Count) return Point3d.Unset;
         var f = mesh.Faces[meshPoint.FaceIndex];
         int[] v = { f.A, f.B, f.C, f.D };
         var p = new Point3d(0, 0, 0);
@@ -232,9 +234,13 @@ namespace Rhino.Geometry
         return p;
       }
 
-      /// <summary>Vertex normals interpolated at the point; where the mesh has none, each is the mean of its faces' normals.</summary>
+      /// <summary>
+      /// Vertex normals interpolated at the point; where the mesh has none, each is the mean of its faces' normals.
+      /// Vector3d.Unset for a face index that the mesh does not have.
+      /// </summary>
       public Vector3d NormalAt(MeshPoint meshPoint)
       {
+        if (meshPoint.FaceIndex < 0 || meshPoint.FaceIndex >= mesh.Faces.Count) return Vector3d.Unset;
         var f = mesh.Faces[meshPoint.FaceIndex];
         int[] v = { f.A, f.B, f.C, f.D };
         var n = Vector3d.Zero;

@@ -72,12 +72,12 @@ namespace Rhino.Input.Custom
     double? defaultNumber;
     CommandLineOption option;
     protected double number;
-    protected bool acceptNumber, acceptNothing;
+    protected bool acceptNumber, acceptZero, acceptNothing;
 
     public void SetCommandPrompt(string prompt) => this.prompt = prompt;
     public void SetDefaultNumber(double defaultNumber) => this.defaultNumber = defaultNumber;
     public void SetDefaultInteger(int defaultValue) => defaultNumber = defaultValue;
-    public void AcceptNumber(bool enable, bool acceptZero) => acceptNumber = enable;
+    public void AcceptNumber(bool enable, bool acceptZero) => (acceptNumber, this.acceptZero) = (enable, acceptZero);
     public void AcceptNothing(bool enable) => acceptNothing = enable;
     public double Number() => number;
     public CommandLineOption Option() => option;
@@ -218,7 +218,10 @@ namespace Rhino.Input.Custom
     public DisplayPipeline Display { get; } = new DisplayPipeline();
   }
 
-  /// <summary>Takes x,y,z or x,y as a point; a plain number when AcceptNumber; an empty line as Nothing when AcceptNothing.</summary>
+  /// <summary>
+  /// Takes x,y,z or x,y as a point; a plain number when AcceptNumber (0 is the point 0,0,0 unless acceptZero);
+  /// an empty line as Nothing when AcceptNothing.
+  /// </summary>
   public class GetPoint : GetBaseClass
   {
     Point3d point;
@@ -238,7 +241,11 @@ namespace Rhino.Input.Custom
       if (line.Length == 0) return acceptNothing ? GetResult.Nothing : null;
       var parts = line.Split(',');
       var values = new double[3];
-      if (parts.Length == 1 && acceptNumber && ParseNumber(line, out number)) return GetResult.Number;
+      if (parts.Length == 1 && acceptNumber && ParseNumber(line, out number))
+      {
+        if (number != 0 || acceptZero) return GetResult.Number;
+        parts = new[] { "0", "0" };
+      }
       if (parts.Length is 2 or 3 && parts.Select((p, i) => ParseNumber(p, out values[i])).All(ok => ok))
       {
         point = new Point3d(values[0], values[1], values[2]);
@@ -252,8 +259,9 @@ namespace Rhino.Input.Custom
 
   /// <summary>
   /// Picks objects typed by name or id (grips as name:index), those that GeometryFilter accepts and that are
-  /// neither hidden nor locked. With pre-selection on, the objects selected before the command that fit answer
-  /// the first call.
+  /// neither hidden nor locked, nor on a hidden or locked layer. With pre-selection on, the objects selected
+  /// before the command that fit answer the first call; when they do not, picking at the prompt first
+  /// unselects them (unless DeselectAllBeforePostSelect is false).
   /// </summary>
   public class GetObject : GetBaseClass
   {
@@ -314,6 +322,8 @@ namespace Rhino.Input.Custom
       return result = Ask(line =>
       {
         if (line.Length == 0) return picked.Count >= min ? GetResult.Object : GetResult.Cancel;
+        if (DeselectAllBeforePostSelect)
+          foreach (var o in doc.Objects.GetSelectedObjects(false, false).Where(o => !postPicked.ContainsKey(o))) o.Select(false);
         foreach (var name in line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries))
         {
           var obj = doc.Objects.FindByNameOrId(name);
@@ -339,6 +349,6 @@ namespace Rhino.Input.Custom
     }
 
     bool Accepts(RhinoObject obj) =>
-      obj.Committed.Mode == ObjectMode.Normal && obj.IsOfType(GeometryFilter);
+      obj.Mode == ObjectMode.Normal && obj.IsOfType(GeometryFilter);
   }
 }

@@ -117,12 +117,14 @@ namespace Rhino.DocObjects.Tables
       return selected.Count;
     }
 
-    /// <summary>Writes the grips' locations into the owner's curve as its control points; returns the owner.</summary>
+    /// <summary>Writes the grips' locations into the owner's curve as its control points (a seam grip as both); returns the owner.</summary>
     public RhinoObject GripUpdate(RhinoObject obj, bool deleteOriginal)
     {
       if (obj.Geometry is not Curve curve || !obj.GripsOn) return null;
       var nurbs = curve.ToNurbsCurve();
+      int last = nurbs.Points.Count - 1;
       foreach (var grip in obj.GetGrips()) nurbs.Points.SetPoint(grip.Index, grip.CurrentLocation, nurbs.Points.GetWeight(grip.Index));
+      if (obj.GetGrips().Length == last) nurbs.Points.SetPoint(last, obj.GetGrips()[0].CurrentLocation, nurbs.Points.GetWeight(last));
       obj.Geometry = nurbs;
       return obj;
     }

@@ -11,6 +11,8 @@ namespace Rhino
     internal static TextWriter Out = Console.Out;
     /// <summary>Writes each answer after its prompt, so that a transcript of piped input reads as typed.</summary>
     internal static bool Echo;
+    /// <summary>Whether the input has ended: the last answer read was not Cancel but the end of input.</summary>
+    internal static bool Ended;
 
     public static void WriteLine(string message) => Out.WriteLine(message);
 
@@ -22,6 +24,7 @@ namespace Rhino
     {
       Out.Write(prompt + ": ");
       string line = In.ReadLine();
+      Ended = line == null;
       if (Echo || line == null) Out.WriteLine(line ?? "");
       line = line?.Trim();
       return line == null || line.Equals("Cancel", StringComparison.OrdinalIgnoreCase) ? null : line;

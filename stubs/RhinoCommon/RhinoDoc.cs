@@ -86,11 +86,10 @@ namespace Rhino
 
 namespace Rhino.DocObjects.Tables
 {
-  /// <summary>The model's layers; a deleted layer stays in the model until it is saved, but is no longer listed.</summary>
+  /// <summary>The model's layers; a deleted layer keeps its index until the model is saved, but is no longer listed and its name is free.</summary>
   public class LayerTable : IEnumerable<Layer>
   {
     readonly RhinoDoc doc;
-    readonly HashSet<Guid> deleted = new HashSet<Guid>();
 
     internal LayerTable(RhinoDoc doc) => this.doc = doc;
 
@@ -101,26 +100,30 @@ namespace Rhino.DocObjects.Tables
     public int Find(string layerName, bool ignoreDeletedLayers) =>
       this.FirstOrDefault(l => string.Equals(l.Name, layerName, StringComparison.OrdinalIgnoreCase))?.Index ?? -1;
 
+    /// <summary>Returns the new layer's index: the highest, as deleted layers keep theirs.</summary>
     public int Add(Layer layer)
     {
       doc.Model.AllLayers.Add(layer);
-      return doc.Model.AllLayers.Count - 1;
+      return this.Max(l => l.Index);
     }
 
     /// <summary>Refuses the current layer, and a layer already deleted.</summary>
     public bool Delete(int layerIndex, bool quiet)
     {
-      var layer = this[layerIndex];
-      return layerIndex != CurrentLayerIndex && layer != null && deleted.Add(layer.Id);
+      if (layerIndex == CurrentLayerIndex || this[layerIndex] == null) return false;
+      doc.Model.AllLayers.Delete(layerIndex);
+      return true;
     }
 
+    /// <summary>
+    /// The layers listed when it starts, so that deleting one inside the loop skips none. They are taken by
+    /// Rhino3dm's own enumerator: ToList goes by the table's Count and positions, which a deleted layer upsets.
+    /// </summary>
     public IEnumerator<Layer> GetEnumerator()
     {
-      for (int i = 0; i < doc.Model.AllLayers.Count; i++)
-      {
-        var layer = this[i];
-        if (!deleted.Contains(layer.Id)) yield return layer;
-      }
+      var layers = new List<Layer>();
+      foreach (var layer in doc.Model.AllLayers) layers.Add(layer);
+      return layers.GetEnumerator();
     }
 
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

@@ -27,6 +27,17 @@ namespace Rhino.DocObjects
     /// <summary>The attributes as the document holds them: the last ones committed.</summary>
     internal ObjectAttributes Committed => attributes;
 
+    /// <summary>The mode that counts: the object's own, or hidden on a hidden layer and locked on a locked one.</summary>
+    internal ObjectMode Mode
+    {
+      get
+      {
+        var layer = RhinoDoc.ActiveDoc?.Layers[attributes.LayerIndex];
+        return attributes.Mode == ObjectMode.Hidden || layer?.IsVisible == false ? ObjectMode.Hidden
+          : layer?.IsLocked == true ? ObjectMode.Locked : attributes.Mode;
+      }
+    }
+
     public Guid Id { get; }
     public GeometryBase Geometry { get; internal set; }
 
@@ -46,21 +57,27 @@ namespace Rhino.DocObjects
 
     internal void DiscardChanges() => edited = null;
 
-    /// <summary>Turning grips on makes one grip for each NURBS control point of a curve.</summary>
+    /// <summary>
+    /// Turning grips on makes one grip for each NURBS control point of a curve; where a closed curve's first and
+    /// last points are one (its seam), they are one grip, the first.
+    /// </summary>
     public bool GripsOn
     {
       get => grips != null;
-      set => grips = !value ? null
-        : Geometry is Curve curve ? curve.ToNurbsCurve().Points.Select((p, i) => new GripObject(this, i, p.Location)).ToArray()
-        : new GripObject[0];
+      set
+      {
+        var points = value ? (Geometry as Curve)?.ToNurbsCurve().Points.Select(p => p.Location).ToList() ?? new() : null;
+        if (points?.Count > 1 && ((Curve)Geometry).IsClosed && points[0].DistanceTo(points[^1]) < RhinoMath.ZeroTolerance) points.RemoveAt(points.Count - 1);
+        grips = points?.Select((p, i) => new GripObject(this, i, p)).ToArray();
+      }
     }
 
     public GripObject[] GetGrips() => grips;
 
-    /// <summary>Hidden and locked objects cannot be selected. Returns 1 when the object ends selected, else 0.</summary>
+    /// <summary>Hidden and locked objects, and those on hidden or locked layers, cannot be selected. Returns 1 when the object ends selected, else 0.</summary>
     public int Select(bool on)
     {
-      IsSelected = on && attributes.Mode == ObjectMode.Normal;
+      IsSelected = on && Mode == ObjectMode.Normal;
       return IsSelected ? 1 : 0;
     }
 
@@ -72,7 +89,7 @@ namespace Rhino.DocObjects
         edited.ObjectId = Id;
         attributes = edited.Duplicate();
       }
-      if (attributes.Mode != ObjectMode.Normal) IsSelected = false;
+      if (Mode != ObjectMode.Normal) IsSelected = false;
       return RhinoDoc.ActiveDoc?.Objects.FindId(Id) == this;
     }
   }
@@ -114,7 +131,7 @@ namespace Rhino.DocObjects
     public Rhino.Geometry.SubD SubD() => Geometry() as Rhino.Geometry.SubD;
   }
 
-  /// <summary>Which objects an enumeration lists, by object mode and geometry type; Rhino's defaults.</summary>
+  /// <summary>Which objects an enumeration lists, by object (or layer) mode and geometry type; Rhino's defaults.</summary>
   public class ObjectEnumeratorSettings
   {
     public bool NormalObjects { get; set; } = true;
@@ -124,7 +141,7 @@ namespace Rhino.DocObjects
 
     internal bool Matches(RhinoObject obj)
     {
-      var mode = obj.Committed.Mode;
+      var mode = obj.Mode;
       bool byMode = mode == ObjectMode.Hidden ? HiddenObjects : mode == ObjectMode.Locked ? LockedObjects : NormalObjects;
       return byMode && obj.IsOfType(ObjectTypeFilter);
     }

@@ -52,7 +52,7 @@ namespace chick.Tests
       Assert.Equal((6, 24), (((SubD)s.Geo("box")).Faces.Count, ((SubD)s.Unnamed[0].Geometry).Faces.Count));
       s.Run("tnSubDSmooth", "box", "Output=SubD", "600.5,0.5,0.5");
       Assert.Equal(96, ((SubD)s.Unnamed[0].Geometry).Faces.Count);
-      s.Run("tnSubDSmooth", "box", "Output=Mesh", "Copy=No", "0");
+      s.Run("tnSubDSmooth", "box", "Output=Mesh", "Copy=No", "0.5,0.5");
       Assert.Equal((null, 6), (s["box"], ((Mesh)s.Unnamed[0].Geometry).Faces.Count));
       Assert.Contains("tnSubDSmooth: Cancel", s.Run("tnSubDSmooth", "box", "").Output);
     }

@@ -40,6 +40,14 @@ namespace Rhino.Geometry
     internal static int[][] Triangles(MeshFace f) =>
       f.IsQuad ? new[] { new[] { f.A, f.B, f.C }, new[] { f.A, f.C, f.D } } : new[] { new[] { f.A, f.B, f.C } };
 
+    /// <summary>The four vertex indices of the point's face (a triangle's D is its C), or null for a face the mesh does not have.</summary>
+    static int[] Corners(Mesh mesh, MeshPoint meshPoint)
+    {
+      if (meshPoint.FaceIndex < 0 || meshPoint.FaceIndex >= mesh.Faces.Count) return null;
+      var f = mesh.Faces[meshPoint.FaceIndex];
+      return new[] { f.A, f.B, f.C, f.D };
+    }
+
     /// <summary>Parameters that cut each span of the curve into equal pieces, ends included.</summary>
     static double[] Samples(Curve curve, int perSpan)
     {
@@ -226,9 +234,8 @@ namespace Rhino.Geometry
       /// <summary>Point3d.Unset for a face index that the mesh does not have.</summary>
       public Point3d PointAt(MeshPoint meshPoint)
       {
-        if (meshPoint.FaceIndex < 0 || meshPoint.FaceIndex >= mesh.Faces.Count) return Point3d.Unset;
-        var f = mesh.Faces[meshPoint.FaceIndex];
-        int[] v = { f.A, f.B, f.C, f.D };
+        var v = Corners(mesh, meshPoint);
+        if (v == null) return Point3d.Unset;
         var p = new Point3d(0, 0, 0);
         for (int k = 0; k < 4; k++) p += mesh.Vertices.Point3dAt(v[k]) * meshPoint.T[k];
         return p;
@@ -240,9 +247,8 @@ namespace Rhino.Geometry
       /// </summary>
       public Vector3d NormalAt(MeshPoint meshPoint)
       {
-        if (meshPoint.FaceIndex < 0 || meshPoint.FaceIndex >= mesh.Faces.Count) return Vector3d.Unset;
-        var f = mesh.Faces[meshPoint.FaceIndex];
-        int[] v = { f.A, f.B, f.C, f.D };
+        var v = Corners(mesh, meshPoint);
+        if (v == null) return Vector3d.Unset;
         var n = Vector3d.Zero;
         for (int k = 0; k < 4; k++) n += VertexNormal(mesh, v[k]) * meshPoint.T[k];
         return n;

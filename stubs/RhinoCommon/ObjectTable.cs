@@ -122,9 +122,10 @@ namespace Rhino.DocObjects.Tables
     {
       if (obj.Geometry is not Curve curve || !obj.GripsOn) return null;
       var nurbs = curve.ToNurbsCurve();
+      var grips = obj.GetGrips();
       int last = nurbs.Points.Count - 1;
-      foreach (var grip in obj.GetGrips()) nurbs.Points.SetPoint(grip.Index, grip.CurrentLocation, nurbs.Points.GetWeight(grip.Index));
-      if (obj.GetGrips().Length == last) nurbs.Points.SetPoint(last, obj.GetGrips()[0].CurrentLocation, nurbs.Points.GetWeight(last));
+      foreach (var grip in grips) nurbs.Points.SetPoint(grip.Index, grip.CurrentLocation, nurbs.Points.GetWeight(grip.Index));
+      if (grips.Length == last) nurbs.Points.SetPoint(last, grips[0].CurrentLocation, nurbs.Points.GetWeight(last));
       obj.Geometry = nurbs;
       return obj;
     }

@@ -1,5 +1,6 @@
 // Stand-in for Rhino: document objects, grips, object references and the enumerator settings.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Rhino.Geometry;
 
@@ -66,9 +67,12 @@ namespace Rhino.DocObjects
       get => grips != null;
       set
       {
-        var points = value ? (Geometry as Curve)?.ToNurbsCurve().Points.Select(p => p.Location).ToList() ?? new() : null;
-        if (points?.Count > 1 && ((Curve)Geometry).IsClosed && points[0].DistanceTo(points[^1]) < RhinoMath.ZeroTolerance) points.RemoveAt(points.Count - 1);
-        grips = points?.Select((p, i) => new GripObject(this, i, p)).ToArray();
+        grips = null;
+        if (!value) return;
+        var curve = Geometry as Curve;
+        var points = curve?.ToNurbsCurve().Points.Select(p => p.Location).ToList() ?? new List<Point3d>();
+        if (curve?.IsClosed == true && points[0].DistanceTo(points[^1]) < RhinoMath.ZeroTolerance) points.RemoveAt(points.Count - 1);
+        grips = points.Select((p, i) => new GripObject(this, i, p)).ToArray();
       }
     }
 

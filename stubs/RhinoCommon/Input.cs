@@ -259,9 +259,10 @@ namespace Rhino.Input.Custom
 
   /// <summary>
   /// Picks objects typed by name or id (grips as name:index), those that GeometryFilter accepts and that are
-  /// neither hidden nor locked, nor on a hidden or locked layer. With pre-selection on, the objects selected
-  /// before the command that fit answer the first call; when they do not, picking at the prompt first
-  /// unselects them (unless DeselectAllBeforePostSelect is false).
+  /// neither hidden nor locked, nor on a hidden or locked layer. With pre-selection on, the selected objects
+  /// that fit answer the first call, those picked at an earlier prompt of the command too; when they do not,
+  /// picking at the prompt first unselects those selected before the command (unless DeselectAllBeforePostSelect
+  /// is false).
   /// </summary>
   public class GetObject : GetBaseClass
   {
@@ -311,7 +312,7 @@ namespace Rhino.Input.Custom
       int min = Math.Max(1, minimumNumber);
       if (preSelect && first)
       {
-        var selected = doc.Objects.GetSelectedObjects(false, false).Where(o => Accepts(o) && !postPicked.ContainsKey(o)).ToList();
+        var selected = doc.Objects.GetSelectedObjects(false, false).Where(Accepts).ToList();
         if (selected.Count >= min && (maximumNumber <= 0 || selected.Count <= maximumNumber))
         {
           picked = selected.Select(o => new ObjRef(o)).ToList();

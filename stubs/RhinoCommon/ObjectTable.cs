@@ -67,16 +67,19 @@ namespace Rhino.DocObjects.Tables
       return obj.Id;
     }
 
-    public Guid AddCurve(Curve curve) => Add(curve);
-    public Guid AddMesh(Mesh mesh) => Add(mesh);
-    public Guid AddSubD(SubD subD) => Add(subD);
+    public Guid AddCurve(Curve curve, ObjectAttributes attributes = null) => Add(curve, attributes);
+    public Guid AddMesh(Mesh mesh, ObjectAttributes attributes = null) => Add(mesh, attributes);
+    public Guid AddSubD(SubD subD, ObjectAttributes attributes = null) => Add(subD, attributes);
     public Guid AddPoint(Point3d point) => Add(new Point(point));
     public Guid AddPolyline(IEnumerable<Point3d> points) => Add(new PolylineCurve(points));
 
     public bool Delete(ObjRef objref, bool quiet) => Delete(objref.ObjectId, quiet);
     public bool Delete(RhinoObject obj) => Delete(obj.Id, true);
     public bool Delete(RhinoObject obj, bool quiet) => Delete(obj.Id, quiet);
-    public bool Delete(Guid objectId, bool quiet) => objects.Remove(FindId(objectId));
+    public bool Delete(Guid objectId, bool quiet) => FindId(objectId) is RhinoObject obj && Delete(obj, quiet, false);
+
+    /// <summary>Without ignoreModes, objects that are hidden or locked, or on a hidden or locked layer, are not deleted.</summary>
+    public bool Delete(RhinoObject obj, bool quiet, bool ignoreModes) => (ignoreModes || obj.Mode == ObjectMode.Normal) && objects.Remove(obj);
 
     /// <summary>With deleteOriginal the object keeps its id and takes the moved geometry; else a moved copy is added.</summary>
     public Guid Transform(RhinoObject obj, Transform xform, bool deleteOriginal)

@@ -107,10 +107,10 @@ namespace Rhino.DocObjects.Tables
       return this.Max(l => l.Index);
     }
 
-    /// <summary>Refuses the current layer, and a layer already deleted.</summary>
+    /// <summary>Refuses the current layer, a layer already deleted and a layer that holds objects.</summary>
     public bool Delete(int layerIndex, bool quiet)
     {
-      if (layerIndex == CurrentLayerIndex || this[layerIndex] == null) return false;
+      if (layerIndex == CurrentLayerIndex || this[layerIndex] == null || doc.Objects.FindByLayer(this[layerIndex]).Length > 0) return false;
       doc.Model.AllLayers.Delete(layerIndex);
       return true;
     }

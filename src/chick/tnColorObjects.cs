@@ -125,6 +125,9 @@ namespace chick
             using (var go = new GetObject())
             {
                 go.SetCommandPrompt("Select source object");
+                // The targets picked before are still selected; without this the source prompt
+                // would take one of them.
+                go.DisablePreSelect();
                 // Cancelling here ends the command with nothing changed, yet RunCommand still
                 // reports success.
                 if (go.Get() != GetResult.Object) return;

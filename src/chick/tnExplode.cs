@@ -51,7 +51,7 @@ namespace chick
                     // Never null for curves; an unkinked curve comes back as itself and is
                     // re-added while the original is deleted.
                     if (segs == null) continue;
-                    foreach (var s in segs) doc.Objects.AddCurve(s);
+                    foreach (var s in segs) doc.Objects.AddCurve(s, objRef.Object().Attributes);
                     doc.Objects.Delete(objRef, false);
                 }
                 else if (geo.ObjectType == ObjectType.SubD)
@@ -59,7 +59,7 @@ namespace chick
                     var pieces = ExplodeSubd(objRef.SubD());
                     // Null means a single piece, so the original is kept untouched.
                     if (pieces == null) continue;
-                    foreach (var p in pieces) doc.Objects.AddSubD(p);
+                    foreach (var p in pieces) doc.Objects.AddSubD(p, objRef.Object().Attributes);
                     doc.Objects.Delete(objRef, false);
                 }
             }

@@ -29,7 +29,7 @@ namespace chick
         
         protected override Result RunCommand(RhinoDoc doc, RunMode mode)
         {
-            var getGrips = new GetObject();
+            using var getGrips = new GetObject();
             getGrips.SetCommandPrompt("Select control points (grips)");
             getGrips.GeometryFilter = ObjectType.Grip;
             // The result is not checked; fewer than two grips is caught below.

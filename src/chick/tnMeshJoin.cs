@@ -374,11 +374,9 @@ namespace chick
           {
             lock (locks[second])
             {
-              // 再次 Find 確保還是根節點
-              rootA = Find(rootA);
-              rootB = Find(rootB);
-              if (rootA == rootB)
-                return;
+              // 確保兩者仍是根節點：另一執行緒已在上鎖前合併其一時，重試
+              if (parent[rootA] != rootA || parent[rootB] != rootB)
+                continue;
 
               if (rank[rootA] < rank[rootB])
                 parent[rootA] = rootB;

@@ -98,6 +98,9 @@ namespace chick
             break;
           case ObjectType.Mesh:
             doc.Objects.AddMesh(MeshSporph(geometry as Mesh, baseMesh, targetMesh, maxDist));
+            // MeshSporph replaces this meter with its own and hides it, so it is shown again.
+            StatusBar.ShowProgressMeter(0, objRefs.Length, "Processing breps...", true, true);
+            StatusBar.UpdateProgressMeter(i, true);
             break;
         }
 

@@ -59,7 +59,7 @@ namespace chick
           RhinoObject[] objs = doc.Objects.FindByLayer(layer);
           if (objs == null || objs.Length == 0) continue;
           foreach (var obj in objs)
-            doc.Objects.Delete(obj, true);
+            doc.Objects.Delete(obj, true, true);
         }
       }
       doc.Views.Redraw();

@@ -94,7 +94,7 @@ namespace chick
                     // Duplicate and transform
                     var geom = selObjects[i].Geometry.Duplicate();
                     geom.Transform(xf);
-                    doc.Objects.Add(geom);
+                    doc.Objects.Add(geom, selObjects[i].Attributes);
                 }
                 else
                     doc.Objects.Transform(selObjects[i], xf, true);

@@ -86,7 +86,7 @@ namespace chick
                     while (true)
                     {
                         // The last chosen level is set again as the default on each prompt;
-                        // pressing Enter with nothing takes the cancel branch.
+                        // pressing Enter with nothing takes it.
                         get_pt.SetDefaultInteger(subdivideLevel);
                         get_rc = get_pt.Get();
 
@@ -107,6 +107,9 @@ namespace chick
                         if (get_rc == GetResult.Option)
                             continue;
 
+                        if (get_rc == GetResult.Nothing)
+                            break;
+
                         return Result.Cancel;
                     }
                 }
@@ -126,17 +129,19 @@ namespace chick
                     var newSubD = originalSubD.Duplicate() as SubD;
                     if (subdivideLevel > 0)
                         newSubD.Subdivide(subdivideLevel);
+                    // Without Copy the result takes the original's place, so it keeps its attributes.
+                    var attributes = optToggleCopy.CurrentValue ? null : objRefs[i].Object().Attributes;
 
                     if (optToggle.CurrentValue)
                     {
-                        var newId = doc.Objects.AddSubD(newSubD);
+                        var newId = doc.Objects.AddSubD(newSubD, attributes);
                     }
                     else
                     {
                         // The mesh comes from the subdivided control net, not from the limit
                         // surface.
                         var mesh = Mesh.CreateFromSubDControlNet(newSubD);
-                        var newId = doc.Objects.AddMesh(mesh);
+                        var newId = doc.Objects.AddMesh(mesh, attributes);
                     }
 
                     Rhino.UI.StatusBar.UpdateProgressMeter(i + 1, true);

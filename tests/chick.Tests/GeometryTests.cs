@@ -15,11 +15,13 @@ namespace chick.Tests
       var two = Cube(0);
       two.Append(Cube(3));
       var s = new Scenario().Add("one", SubD.CreateFromMesh(Cube(6))).Add("two", SubD.CreateFromMesh(two)).Add("circle", new ArcCurve(new Circle(1)));
+      s.Model.AllLayers.AddLayer("L", System.Drawing.Color.Red);
       s.Add("pl", new PolylineCurve(new[] {
-        new Point3d(0, 0, 0), new Point3d(10, 0, 0), new Point3d(10, 10, 0), new Point3d(10 + 10 * Math.Sin(bend), 10 + 10 * Math.Cos(bend), 0) }));
+        new Point3d(0, 0, 0), new Point3d(10, 0, 0), new Point3d(10, 10, 0), new Point3d(10 + 10 * Math.Sin(bend), 10 + 10 * Math.Cos(bend), 0) }), 1);
       s.Run("tnExplode", "circle pl two one");
       Assert.Equal(6, ((SubD)s.Geo("one")).Faces.Count);
-      var pieces = s.Unnamed.Select(o => o.Geometry).ToArray();
+      Assert.Equal(new[] { 1, 1 }, s.Named("pl").Select(o => o.Attributes.LayerIndex));
+      var pieces = s.Doc.Objects.All.Where(o => o.Attributes.Name != "one").Select(o => o.Geometry).ToArray();
       Assert.Equal(new[] { 6.283185, 10.0, 20.0 }, pieces.OfType<Curve>().Select(c => Math.Round(c.GetLength(), 6)));
       Assert.Equal(new[] { 6, 6 }, pieces.OfType<SubD>().Select(d => d.Faces.Count));
     }
@@ -47,14 +49,16 @@ namespace chick.Tests
     [Fact]
     public void SubDSmoothAddsTheSubdividedSubDOrMeshAtTheTypedOrPointedLevel()
     {
-      var s = new Scenario().View(new Point3d(0, 0, 100), -Vector3d.ZAxis, Vector3d.YAxis, false).Add("box", SubD.CreateFromMesh(Cube(0)));
+      var s = new Scenario().View(new Point3d(0, 0, 100), -Vector3d.ZAxis, Vector3d.YAxis, false);
+      s.Model.AllLayers.AddLayer("L", System.Drawing.Color.Red);
+      s.Add("box", SubD.CreateFromMesh(Cube(0)), 1);
       s.Run("tnSubDSmooth", "box", "Output=SubD", "1");
       Assert.Equal((6, 24), (((SubD)s.Geo("box")).Faces.Count, ((SubD)s.Unnamed[0].Geometry).Faces.Count));
       s.Run("tnSubDSmooth", "box", "Output=SubD", "600.5,0.5,0.5");
       Assert.Equal(96, ((SubD)s.Unnamed[0].Geometry).Faces.Count);
       s.Run("tnSubDSmooth", "box", "Output=Mesh", "Copy=No", "0.5,0.5");
-      Assert.Equal((null, 6), (s["box"], ((Mesh)s.Unnamed[0].Geometry).Faces.Count));
-      Assert.Contains("tnSubDSmooth: Cancel", s.Run("tnSubDSmooth", "box", "").Output);
+      Assert.Equal((1, 6), (s["box"].Attributes.LayerIndex, ((Mesh)s.Geo("box")).Faces.Count));
+      Assert.Contains("tnSubDSmooth: Cancel", s.Run("tnSubDSmooth", "box", "Cancel").Output);
     }
 
     [Fact]
@@ -63,7 +67,8 @@ namespace chick.Tests
       var s = new Scenario().Add("q", Quad(-1, -1, 1, 1)).Run("SelName q", "tnSnapMove", "149,260,5");
       Assert.Equal(new Point3d(100, 300, 0), s.Geo("q").GetBoundingBox(true).Center);
       s.Run("SelName q", "tnSnapMove", "Copy=On", "149,260,5");
-      Assert.Equal((Point3d.Origin, new Point3d(100, 300, 0)), (s.Geo("q").GetBoundingBox(true).Center, s.Doc.Objects.All.Last().Geometry.GetBoundingBox(true).Center));
+      var copy = s.Doc.Objects.All.Last();
+      Assert.Equal((Point3d.Origin, new Point3d(100, 300, 0), "q"), (s.Geo("q").GetBoundingBox(true).Center, copy.Geometry.GetBoundingBox(true).Center, copy.Attributes.Name));
       Assert.Contains("Was not objects selected. Cancel!", s.Run("tnSnapMove").Output);
       s = new Scenario().View(new Point3d(0, -100, 0), Vector3d.YAxis, Vector3d.ZAxis, true).Add("q", Quad(-1, -1, 1, 1));
       s.Run("tnOrthoView", "SelName q", "tnSnapMove", "149,50,260");

@@ -15,6 +15,7 @@ namespace chick.Tests
       s.Model.AllLayers.Add(new Layer { Name = "B", ParentLayerId = s.Model.AllLayers.FindIndex(1).Id, IsLocked = true });
       s.Model.AllLayers.Add(new Layer { Name = "C" });
       for (int i = 0; i < 4; i++) s.Add("o" + i, Quad(i, 0, i + 1, 1), i);
+      s.Model.Objects.Add(Quad(0, 0, 1, 1), new ObjectAttributes { Name = "locked", LayerIndex = 3, Mode = ObjectMode.Locked });
       s.Run("tnPurgeLayers", "Cancel");
       Assert.Equal(4, s.Doc.Layers.Count());
       s.Run("tnPurgeLayers", "1");

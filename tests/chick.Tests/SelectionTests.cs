@@ -59,6 +59,8 @@ namespace chick.Tests
       Assert.Equal(Color.Empty, Colour(s, "a"));
       s.Run("tnColorObjects", "Option=FromObject", "a b", "src");
       Assert.Equal(Color.FromArgb(1, 2, 3).ToArgb(), Colour(s, "a").ToArgb());
+      s.Run("tnColorObjects", "Option=FromObject", "b", "src");
+      Assert.Equal(Color.FromArgb(1, 2, 3).ToArgb(), Colour(s, "b").ToArgb());
       s.Run("tnColorObjects", "Option=ByArea", "a b");
       Assert.Equal((127, 128, 128, 255, 0, 0), (Colour(s, "a").R, Colour(s, "a").G, Colour(s, "a").B, Colour(s, "b").R, Colour(s, "b").G, Colour(s, "b").B));
       s.Run("tnColorObjects", "Option=ByArea2", "b");

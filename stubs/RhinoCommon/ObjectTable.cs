@@ -74,8 +74,8 @@ namespace Rhino.DocObjects.Tables
     public Guid AddPolyline(IEnumerable<Point3d> points) => Add(new PolylineCurve(points));
 
     public bool Delete(ObjRef objref, bool quiet) => Delete(objref.ObjectId, quiet);
-    public bool Delete(RhinoObject obj) => Delete(obj.Id, true);
-    public bool Delete(RhinoObject obj, bool quiet) => Delete(obj.Id, quiet);
+    public bool Delete(RhinoObject obj) => Delete(obj, true, false);
+    public bool Delete(RhinoObject obj, bool quiet) => Delete(obj, quiet, false);
     public bool Delete(Guid objectId, bool quiet) => FindId(objectId) is RhinoObject obj && Delete(obj, quiet, false);
 
     /// <summary>Without ignoreModes, objects that are hidden or locked, or on a hidden or locked layer, are not deleted.</summary>

@@ -234,23 +234,23 @@ namespace chick
     private double ComputeEdgeNormalAngle(Mesh meshA, int edgeIndexA, Mesh meshB, int edgeIndexB)
     {
       MeshTopologyEdgeList teA = meshA.TopologyEdges;
-      int[] facesA = teA.GetConnectedFaces((int)edgeIndexA);
+      int[] facesA = teA.GetConnectedFaces(edgeIndexA);
       if (facesA is null || facesA.Length == 0)
         return -1.0;
 
       // average face normals of meshA
       Vector3d normalA = Vector3d.Zero;
-      foreach (int fi in facesA) normalA += meshA.FaceNormals[(int)fi];
+      foreach (int fi in facesA) normalA += meshA.FaceNormals[fi];
       normalA.Unitize();
 
       MeshTopologyEdgeList teB = meshB.TopologyEdges;
-      int[] facesB = teB.GetConnectedFaces((int)edgeIndexB);
+      int[] facesB = teB.GetConnectedFaces(edgeIndexB);
       if (facesB is null || facesB.Length == 0)
         return -1.0;
 
       // average face normals of meshB
       Vector3d normalB = Vector3d.Zero;
-      foreach (int fi in facesB) normalB += meshB.FaceNormals[(int)fi];
+      foreach (int fi in facesB) normalB += meshB.FaceNormals[fi];
       normalB.Unitize();
 
       // criteria: angle

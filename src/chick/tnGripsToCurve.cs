@@ -62,7 +62,7 @@ namespace chick
             if (selectedGrips.Count < 2)
                 return Result.Cancel;
 
-            var getCrv = RhinoGet.GetOneObject("Select base curve (circle)", false, ObjectType.Curve, out var objCrv);
+            RhinoGet.GetOneObject("Select base curve (circle)", false, ObjectType.Curve, out var objCrv);
             if (objCrv == null)
                 return Result.Cancel;
             Curve baseCrv = objCrv.Curve();
@@ -76,8 +76,7 @@ namespace chick
             // ignore this.
             baseCrv.ChangeClosedCurveSeam(t0);
 
-            Interval t0Range = baseCrv.Domain;
-            double t0Domain = t0Range.Length;
+            double t0Domain = baseCrv.Domain.Length;
             // Recomputed after the seam move, since the domain parameters may have changed.
             baseCrv.ClosestPoint(selectedGrips[0].CurrentLocation, out var ts0);
 

@@ -47,7 +47,6 @@ namespace chick
 
             using (GetPoint gp = new GetPoint())
             {
-                var color1 = Rhino.ApplicationSettings.AppearanceSettings.SelectedObjectColor;
                 gp.SetCommandPrompt("Click to move (Snapped to 100 unit CPlane)");
                 gp.DrawLineFromPoint(bbox.Center, true);
 
@@ -83,9 +82,7 @@ namespace chick
 
             }
 
-            // This new Transform is replaced at once by the translation on the next line.
-            var xf = new Transform();
-            xf = Transform.Translation(snappedVector);
+            var xf = Transform.Translation(snappedVector);
             
             for (int i = 0, count = selObjects.Length; i < count; i++)
             {

@@ -134,14 +134,14 @@ namespace chick
 
                     if (optToggle.CurrentValue)
                     {
-                        var newId = doc.Objects.AddSubD(newSubD, attributes);
+                        doc.Objects.AddSubD(newSubD, attributes);
                     }
                     else
                     {
                         // The mesh comes from the subdivided control net, not from the limit
                         // surface.
                         var mesh = Mesh.CreateFromSubDControlNet(newSubD);
-                        var newId = doc.Objects.AddMesh(mesh, attributes);
+                        doc.Objects.AddMesh(mesh, attributes);
                     }
 
                     Rhino.UI.StatusBar.UpdateProgressMeter(i + 1, true);

@@ -80,10 +80,9 @@ namespace Rhino.UI
 
 namespace Rhino.ApplicationSettings
 {
-  /// <summary>Rhino's default colours.</summary>
+  /// <summary>Rhino's default feedback colour.</summary>
   public static class AppearanceSettings
   {
-    public static Color SelectedObjectColor { get; set; } = Color.Yellow;
     public static Color FeedbackColor { get; set; } = Color.Black;
   }
 }

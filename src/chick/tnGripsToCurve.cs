@@ -76,7 +76,7 @@ namespace chick
             // ignore this.
             baseCrv.ChangeClosedCurveSeam(t0);
 
-            double t0Domain = baseCrv.Domain.Length;
+            double domainLength = baseCrv.Domain.Length;
             // Recomputed after the seam move, since the domain parameters may have changed.
             baseCrv.ClosestPoint(selectedGrips[0].CurrentLocation, out var ts0);
 
@@ -88,7 +88,7 @@ namespace chick
                     var delta = t - ts0;
                     // Wrapped distance along the domain, e.g. with domain 10, ts0 = 8 and t = 2
                     // gives delta 4.
-                    if (delta < 0) delta += t0Domain;
+                    if (delta < 0) delta += domainLength;
                     return (grip: g, t: t, delta: delta);
                 })
                 .OrderBy(x => x.delta)

@@ -36,16 +36,16 @@ namespace chick
     protected override Result RunCommand(RhinoDoc doc, RunMode mode)
     {
       double tol = doc.ModelAbsoluteTolerance;
-      double angleDefault = 10.0;
+      double maxAngle = 10.0;
       ObjRef[] objRefs;
       using (GetObject go = new GetObject())
       {
         go.SetCommandPrompt("Select meshes to join");
         go.GeometryFilter = ObjectType.Mesh;
-        var angleOption = new OptionDouble(angleDefault, 0, 360);
+        var angleOption = new OptionDouble(maxAngle, 0, 360);
         _ = go.AddOptionDouble("Angle", ref angleOption);
 
-        bool restorePreselectObjects = false;
+        bool wasPreSelected = false;
         GetResult res;
         // The loop keeps asking until a post-pick finishes: choosing an option, or arriving with a
         // preselection, switches to keeping the current selection and asks again, so the Angle
@@ -68,7 +68,7 @@ namespace chick
 
           if (go.ObjectsWerePreselected)
           {
-            restorePreselectObjects = true;
+            wasPreSelected = true;
             go.EnablePreSelect(false, true);
             go.AlreadySelectedObjectSelect = true;
             go.EnableClearObjectsOnEntry(false);
@@ -81,7 +81,7 @@ namespace chick
 
         // Objects that were preselected are left highlighted by the repeated picks; deselecting
         // them here keeps them from staying selected after the command.
-        if (restorePreselectObjects)
+        if (wasPreSelected)
         {
           for (int i = 0; i < go.ObjectCount; i++)
           {
@@ -92,7 +92,7 @@ namespace chick
         }
 
         objRefs = go.Objects();
-        angleDefault = angleOption.CurrentValue;
+        maxAngle = angleOption.CurrentValue;
       }
 
       // An ObjRef whose object is gone yields null here, and the loop below would then throw on
@@ -180,7 +180,7 @@ namespace chick
 
         double angle = ComputeEdgeNormalAngle(a, er1.EdgeIndex, b, er2.EdgeIndex);
         // A negative angle means an edge had no connected faces, so it never triggers a join.
-        if (angle >= 0.0 && angle < angleDefault)
+        if (angle >= 0.0 && angle < maxAngle)
           joinPairs.Add((er1.MeshIndex, er2.MeshIndex));
       });
 

@@ -22,17 +22,17 @@ namespace chick
     {
       // The current layer is never offered and is always kept, because it cannot be deleted.
       Layer currentLayer = doc.Layers.CurrentLayer;
-      List<Layer> layersToRemove = new List<Layer>();
+      List<Layer> otherLayers = new List<Layer>();
       foreach (Layer layer in doc.Layers)
       {
         if (layer == currentLayer)
           continue;
-        layersToRemove.Add(layer);
+        otherLayers.Add(layer);
       }
 
       List<string> layerList = new List<string>();
       List<bool> layerChecked = new List<bool>();
-      foreach (Layer layer in layersToRemove)
+      foreach (Layer layer in otherLayers)
       {
         layerList.Add(layer.FullPath);
         layerChecked.Add(false);
@@ -41,15 +41,15 @@ namespace chick
       if (selectedLayers == null)
         return Result.Cancel;
 
-      List<string> layerRE = new List<string>();
+      List<string> layersToKeep = new List<string>();
       for (int i = 0; i < layerList.Count; i++)
-        if (selectedLayers[i]) layerRE.Add(layerList[i]);
-      layerRE.Add(currentLayer.FullPath);
+        if (selectedLayers[i]) layersToKeep.Add(layerList[i]);
+      layersToKeep.Add(currentLayer.FullPath);
       foreach (Layer layer in doc.Layers)
       {
         // Layers are matched by full path, so a kept parent does not protect its children unless
         // they are checked too.
-        if (!layerRE.Contains(layer.FullPath))
+        if (!layersToKeep.Contains(layer.FullPath))
         {
           if (layer.IsLocked)
           {
@@ -67,7 +67,7 @@ namespace chick
       // Objects are removed in the pass above before any layer is deleted.
       foreach (Layer layer in doc.Layers)
       {
-        if (!layerRE.Contains(layer.FullPath))
+        if (!layersToKeep.Contains(layer.FullPath))
         {
           if (doc.Layers.CurrentLayerIndex == layer.Index)
           {

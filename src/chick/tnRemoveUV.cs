@@ -241,13 +241,13 @@ namespace chick
             // The object list is collected before the prompt, so the set of meshes is fixed before
             // the user types a value.
             var visibleObjects = doc.Objects.GetObjectList(objectSettings).ToArray();
-            var defaultArea = 200.0;     // Max mesh area
+            var maxArea = 200.0;     // Max mesh area
 
             using (GetNumber getArea = new GetNumber())
             {
                 // 1. Assign prompt and default value
                 getArea.SetCommandPrompt("Maximum area of mesh");
-                getArea.SetDefaultNumber(defaultArea);
+                getArea.SetDefaultNumber(maxArea);
 
                 GetResult got = getArea.Get();
 
@@ -256,7 +256,7 @@ namespace chick
                     return Result.Cancel;
 
                 // 3. Get value
-                defaultArea = getArea.Number();
+                maxArea = getArea.Number();
             }
 
             var matchedIds = new Guid[visibleObjects.Length];
@@ -272,7 +272,7 @@ namespace chick
                 var area = amp?.Area ?? 0;
 
                 // Select mesh with area not above the limit
-                if (area <= defaultArea)
+                if (area <= maxArea)
                     matchedIds[i] = visibleObjects[i].Id;
             });
 

@@ -52,7 +52,7 @@ namespace chick
                 Point3d centroid = fullBbox.Center;
 
                 // Tạo toggle option
-                var optToggle = new OptionToggle(false, "Mesh", "SubD");
+                var optToggleOutput = new OptionToggle(false, "Mesh", "SubD");
                 var optToggleCopy = new OptionToggle(true, "No", "Yes");
 
                 GetResult get_rc;
@@ -62,12 +62,12 @@ namespace chick
                     get_pt.AcceptNothing(true);
                     get_pt.SetCommandPrompt("Level of subdivide");
 
-                    get_pt.AddOptionToggle("Output", ref optToggle);
+                    get_pt.AddOptionToggle("Output", ref optToggleOutput);
                     get_pt.AddOptionToggle("Copy", ref optToggleCopy);
 
                     get_pt.FullFrameRedrawDuringGet = true;
                     get_pt.DrawLineFromPoint(centroid, false);
-                    int tempInteger = 0;
+                    int dragLevel = 0;
                     get_pt.DynamicDraw += (s, e) =>
                     {
                         // Tính toán số nguyên từ khoảng cách
@@ -76,11 +76,11 @@ namespace chick
                         // Every 300 screen pixels from the centre adds one level, rounded to the
                         // nearest and limited to 0..5.
                         int steps = (int)Math.Round(start.DistanceTo(current) / 300.0);
-                        tempInteger = Clamp(steps, 0, 5);
+                        dragLevel = Clamp(steps, 0, 5);
 
                         Point3d lineMidPoint = centroid + (e.CurrentPoint - centroid) * 0.5;
                         // Vẽ giá trị số nguyên dưới con trỏ
-                        e.Display.Draw2dText(tempInteger.ToString(), Rhino.ApplicationSettings.AppearanceSettings.FeedbackColor, e.Viewport.WorldToClient(lineMidPoint), true, tempInteger * 20);
+                        e.Display.Draw2dText(dragLevel.ToString(), Rhino.ApplicationSettings.AppearanceSettings.FeedbackColor, e.Viewport.WorldToClient(lineMidPoint), true, dragLevel * 20);
                     };
 
                     while (true)
@@ -100,7 +100,7 @@ namespace chick
                         if (get_rc == GetResult.Point)
                         {
                             // Người dùng click chọn điểm: dùng giá trị tính từ khoảng cách
-                            subdivideLevel = tempInteger;
+                            subdivideLevel = dragLevel;
                             break;
                         }
 
@@ -132,7 +132,7 @@ namespace chick
                     // Without Copy the result takes the original's place, so it keeps its attributes.
                     var attributes = optToggleCopy.CurrentValue ? null : objRefs[i].Object().Attributes;
 
-                    if (optToggle.CurrentValue)
+                    if (optToggleOutput.CurrentValue)
                     {
                         doc.Objects.AddSubD(newSubD, attributes);
                     }

@@ -103,7 +103,7 @@ namespace chick
       if (objs.Length == 0)
         return Result.Cancel;
 
-      // 1️⃣ duplicate + compute normals (parallel)
+      // duplicate + compute normals (parallel)
       Mesh[] meshes = new Mesh[objs.Length];
       // Kept index-aligned with meshes so a group's mesh indices map straight back to the document
       // objects to replace or delete.
@@ -122,7 +122,7 @@ namespace chick
         }
       });
 
-      // 2️⃣ build edge → face map (parallel)
+      // build edge → face map (parallel)
       ConcurrentDictionary<EdgeKey, ConcurrentBag<EdgeRef>> edgeMap = new();
 
       Parallel.For(0, meshes.Length, i =>
@@ -143,7 +143,7 @@ namespace chick
           if (pair.I < 0 || pair.J < 0)
             continue;          // 防呆：理論上不會發生
 
-          // 2️⃣ 拿世界座標與 Quantize
+          // 拿世界座標與 Quantize
           Point3f a = tv[pair.I];
           Point3f b = tv[pair.J];
           // Ends are snapped to a grid of model tolerance, so edges of different meshes whose ends
@@ -157,7 +157,7 @@ namespace chick
         }
       });
 
-      // 3️⃣ detect pairs (two faces) & compute angle (parallel)
+      // detect pairs (two faces) & compute angle (parallel)
       var joinPairs = new ConcurrentBag<(int, int)>();
 
       Parallel.ForEach(edgeMap, kv =>
@@ -184,7 +184,7 @@ namespace chick
           joinPairs.Add((er1.MeshIndex, er2.MeshIndex));
       });
 
-      // 4️⃣ union-find to cluster meshes (parallel)
+      // union-find to cluster meshes (parallel)
       var uf = new ConcurrentUnionFind(meshes.Length);
 
       Parallel.ForEach(joinPairs, p =>
@@ -194,7 +194,7 @@ namespace chick
 
       var groups = uf.GetGroups();     // Dictionary<int, List<int>>
 
-      // 5️⃣ join each group into one mesh
+      // join each group into one mesh
       int index = 0;
       StatusBar.ShowProgressMeter(0, groups.Count, "Processing meshes...", true, true);
       foreach (var group in groups.Values)

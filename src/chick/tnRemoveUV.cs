@@ -97,17 +97,17 @@ namespace chick
 
             using (GetNumber getDblArea = new GetNumber())
             {
-                // 1. Assign prompt and default value
+                // Assign prompt and default value
                 getDblArea.SetCommandPrompt("Maximum area of brep");
                 getDblArea.SetDefaultNumber(targetArea);
 
                 GetResult got = getDblArea.Get();
 
-                // 2. Check Esc
+                // Check Esc
                 if (got != GetResult.Number)
                     return Result.Failure;
 
-                // 3. Get value
+                // Get value
                 targetArea = getDblArea.Number();
             }
 
@@ -173,17 +173,17 @@ namespace chick
 
             using (GetInteger getBrepEdgeCount = new GetInteger())
             {
-                // 1. Assign prompt and default value
+                // Assign prompt and default value
                 getBrepEdgeCount.SetCommandPrompt("Maximum edge count of brep");
                 getBrepEdgeCount.SetDefaultInteger(targetEdge);
 
                 GetResult got = getBrepEdgeCount.Get();
 
-                // 2. Check Esc
+                // Check Esc
                 if (got != GetResult.Number)
                     return Result.Failure;
 
-                // 3. Get value
+                // Get value
                 targetEdge = getBrepEdgeCount.Number();
             }
 
@@ -245,17 +245,17 @@ namespace chick
 
             using (GetNumber getArea = new GetNumber())
             {
-                // 1. Assign prompt and default value
+                // Assign prompt and default value
                 getArea.SetCommandPrompt("Maximum area of mesh");
                 getArea.SetDefaultNumber(maxArea);
 
                 GetResult got = getArea.Get();
 
-                // 2. Check Esc
+                // Check Esc
                 if (got != GetResult.Number)
                     return Result.Cancel;
 
-                // 3. Get value
+                // Get value
                 maxArea = getArea.Number();
             }
 
@@ -315,17 +315,17 @@ namespace chick
 
             using (GetInteger getFaceCount = new GetInteger())
             {
-                // 1. Assign prompt and default value
+                // Assign prompt and default value
                 getFaceCount.SetCommandPrompt("Maximum face count of mesh");
                 getFaceCount.SetDefaultInteger(numMaxFace);
 
                 GetResult got = getFaceCount.Get();
 
-                // 2. Check Esc
+                // Check Esc
                 if (got != GetResult.Number)
                     return Result.Failure;
 
-                // 3. Get value
+                // Get value
                 numMaxFace = getFaceCount.Number();
             }
 
@@ -575,7 +575,7 @@ namespace chick
                     }
                 }
 
-                // 2. Nếu trước đó có lựa chọn trước, bỏ chọn chúng
+                // Nếu trước đó có lựa chọn trước, bỏ chọn chúng
                 if (wasPreSelected)
                 {
                     for (int i = 0; i < go.ObjectCount; i++)
@@ -589,12 +589,12 @@ namespace chick
 
                 selectedObjects = go.Objects();
 
-                // 2. Ghi lại giá trị cho lần sử dụng sau
+                // Ghi lại giá trị cho lần sử dụng sau
                 globalTargetTD = optDouble.CurrentValue;
                 globalTextureSize = optInteger.CurrentValue;
             }
 
-            // 2. Tính toán hệ số chuyển đổi đơn vị từ Rhino về mét
+            // Tính toán hệ số chuyển đổi đơn vị từ Rhino về mét
             double unitScale = GetUnitScaleToMeter(doc);
 
             int processedCount = 0;

@@ -49,7 +49,7 @@ namespace chick
         // The plane whose normal lies closest to the reverse viewing direction wins; among planes
         // that point the same way, the one whose Y axis best matches the current camera up sets
         // the view rotation.
-        var nearestPlane = allPlanes.OrderByDescending<Plane, double>(p => Vector3d.Multiply(-diff, p.ZAxis))
+        var nearestPlane = allPlanes.OrderByDescending(p => Vector3d.Multiply(-diff, p.ZAxis))
                                     .ThenByDescending(p => Vector3d.Multiply(vp.CameraUp, p.YAxis))
                                     .First();
 

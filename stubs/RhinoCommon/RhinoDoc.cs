@@ -34,7 +34,7 @@ namespace Rhino
       Materials = new MaterialTable(this);
       Views = new ViewTable(new RhinoViewport(model.AllViews[0].Viewport));
       Objects = new ObjectTable(this);
-      foreach (var o in model.Objects) Objects.Load(o.Geometry.Duplicate(), o.Attributes.Duplicate());
+      foreach (var o in model.Objects) Objects.Load(o.Geometry.Duplicate(), o.Attributes);
     }
 
     /// <summary>Opens the model at path, or a new empty one when path is null or names no file yet; it becomes the active document.</summary>

@@ -16,7 +16,8 @@ namespace Rhino.DocObjects
     {
       Id = id;
       Geometry = geometry;
-      Attributes = attributes;
+      this.attributes = attributes.Duplicate();
+      this.attributes.ObjectId = id;
     }
 
     internal bool IsSelected { get; set; }
